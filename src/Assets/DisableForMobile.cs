@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class DisableForMobile : MonoBehaviour {
+
+    public string[] Behaviours;
+
+	void Start () {
+
+	}
+}

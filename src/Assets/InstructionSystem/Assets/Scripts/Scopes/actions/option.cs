@@ -1,0 +1,27 @@
+using UnityEngine;
+
+public class option : ScriptStep
+{
+    public string name;
+
+    public override void Begin()
+    {
+        if (name == "leaveall")
+        {
+            Parent.CleanupAtEnd = false;
+        }
+
+        if (name == "nocameralock")
+        {
+            Parent.CameraControl = false;
+        }
+
+        if (name == "noreturn")
+        {
+            Parent.CameraReturn = ScriptSystem.CameraOnFinish.leave;
+        }
+
+        Blocking = false;
+		Finished ();
+    }
+}

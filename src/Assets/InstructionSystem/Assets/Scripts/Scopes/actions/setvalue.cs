@@ -1,0 +1,35 @@
+using UnityEngine;
+
+public class setvalue : ScriptStep
+{
+    protected BindingReflectionOptions T;
+    private string Target = "";
+    private string Property = "";
+    private string Value = "";
+
+    private string OldValue = "";
+
+    public override void Begin()
+    {
+        GameObject GO = Parent.GetObjectByName(Target);
+        if (GO == null)
+        {
+            Finished();
+            return;
+        }
+
+        T = BindingReflectionOptions.Get(GO, Property);
+        if (T == null) { Finished(); return; }
+
+        OldValue = T.GetValue();
+
+        T.SetValue(Value);
+
+        Finished();
+    }
+
+    public override void Cleanup()
+    {
+        T.SetValue(OldValue);
+    }
+}

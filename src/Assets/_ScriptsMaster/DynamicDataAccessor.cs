@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DynamicDataUser : MonoBehaviour
+{
+    void OnDestroy()
+    {
+        DynamicServerSource.ObjectDestroyed(gameObject);
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class HistoryGoBack : MonoBehaviour {
+
+	public void GoBack() {
+        MultiTagger.Back();
+    }
+
+}

@@ -1,0 +1,95 @@
+using UnityEngine;
+using System.Reflection;
+
+public class BindingReflectionOptions
+{
+    public FieldInfo Field;
+    public PropertyInfo Property;
+    public object Parent;
+
+    public static BindingReflectionOptions Get(object Obj, string Value)
+    {
+        BindingReflectionOptions BRO = new BindingReflectionOptions();
+        BRO.Parent = Obj;
+
+        System.Type Type = Obj.GetType();
+
+        string Children = string.Empty;
+        int Dot = Value.IndexOf(".");
+        if (Dot > -1)
+        {
+            Children = Value.Substring(Dot + 1);
+            Value = Value.Substring(0, Dot);
+            Debug.LogWarning("Attempting To Locate Member " + Value + " With Children " + Children);
+        }
+
+        FieldInfo[] Fields = Type.GetFields();
+
+        foreach (FieldInfo fi in Fields)
+        {
+            if (fi.Name == Value)
+            {
+                BRO.Field = fi;
+                break;
+            }
+        }
+
+        if (BRO.Field == null)
+        {
+            PropertyInfo[] Properties = Type.GetProperties();
+
+            foreach (PropertyInfo pi in Properties)
+            {
+                if (pi.Name == Value)
+                {
+                    BRO.Property = pi;
+                    break;
+                }
+            }
+        }
+
+        if (BRO.Field == null && BRO.Property == null)
+        {
+            return null;
+        }
+
+        if (Children != string.Empty)
+        {
+            if (BRO.Field != null)
+            {
+                return Get(BRO.Field.GetValue(Obj), Children);
+            }
+
+            return Get(BRO.Property.GetValue(Obj, null), Children);
+        }
+
+        return BRO;
+    }
+
+    public static object GetCompatibleObject(System.Type T, string S)
+    {
+        return BindingDetail.GetCompatibleObject(T, S);
+    }
+
+    public string GetValue()
+    {
+        if (Field != null)
+        {
+            return Field.GetValue(Parent).ToString();
+        }
+
+        return Property.GetValue(Parent, null).ToString();
+    }
+
+    public void SetValue(string S)
+    {
+        if (Field != null)
+        {
+            Field.SetValue(Parent, GetCompatibleObject(Field.FieldType, S));
+        }
+        else
+        {
+            Property.SetValue(Parent, GetCompatibleObject(Property.PropertyType, S), null);
+        }
+    }
+}
