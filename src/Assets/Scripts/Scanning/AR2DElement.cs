@@ -1427,7 +1427,7 @@ public class AR2DElement : MonoBehaviour, IAR2D {
 
         GameObject Container = GetTemplateObject(B, "Details");
 
-        DataCore Cr = DataCore.GetCore();
+        GameObject Cr = DataCore.GetCore();
         ARDIServer Srv = Cr.GetComponent<ARDIServer>();
 
         if (PropertyCount == 0)
@@ -2924,7 +2924,7 @@ public class AR2DElement : MonoBehaviour, IAR2D {
     // Render the media attached to the asset
     private void ShowMenu(GameObject B, int Marker, int ID, string Name, string Desc, XmlNode Doc)
     {
-        DataCore Cr = DataCore.GetCore();
+        GameObject Cr = DataCore.GetCore();
         ARDIServer Srv = Cr.GetComponent<ARDIServer>();
 
 
@@ -3134,7 +3134,7 @@ public class AR2DElement : MonoBehaviour, IAR2D {
     {
         UpdateIconList(Doc, B, ID);
 
-        DataCore Cr = DataCore.GetCore();
+        GameObject Cr = DataCore.GetCore();
         ARDIServer Srv = Cr.GetComponent<ARDIServer>();
 
 

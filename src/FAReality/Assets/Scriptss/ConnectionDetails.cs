@@ -50,7 +50,7 @@ public class ConnectionDetails : UITransition {
             }
             return;
         }
-        if (Srv.Connection == ARDIServer.ConnectionStatus.noconnection) {
+        if (Srv.Connection == ARDIServer.ConnectionStatus.disconnected) {
 
             Status.text = "No ARDI Connection Available";
             NewConnection = true;

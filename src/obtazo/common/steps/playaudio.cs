@@ -59,7 +59,7 @@ public class playaudio : ScriptStep
 		Src.Stop();
 		
 		if ( Created ) {
-			Destroy ( Src );
+			Object.Destroy ( Src );
 		}
 		
 		Created = false;
@@ -75,7 +75,7 @@ public class playaudio : ScriptStep
 			
 			// Clean Up The Audio Source
 			if ( Created ) {
-				Destroy ( Src );
+				Object.Destroy ( Src );
 			}
 			
 			Created = false;
@@ -90,7 +90,7 @@ public class playaudio : ScriptStep
 	{
 		// Clean Up The Audio Source
 		if ( Created) {
-			Destroy ( Src );
+			Object.Destroy ( Src );
 		}
 		
 		Created = false;

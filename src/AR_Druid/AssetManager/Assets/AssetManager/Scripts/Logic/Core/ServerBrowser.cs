@@ -4,7 +4,6 @@ using System;
 
 using System.Collections.Generic;
 
-using LitJson;
 
 public class ServerBrowser : UITransition {
 

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 
 using System.Collections.Generic;
 
-using LitJson;
 
 
 public class SiteBrowser : UITransition

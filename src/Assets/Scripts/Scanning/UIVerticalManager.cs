@@ -1,0 +1,73 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+// Lays out a list of rows top-down by their heights, skipping hidden rows.
+// Rows with priority go to the top.
+public class UIVerticalManager : MonoBehaviour {
+
+    private List<GameObject> Elements = new List<GameObject>(); // In their original order
+    private List<GameObject> Priority = new List<GameObject>(); // Latest first
+
+    public void AddElement(GameObject Row)
+    {
+        if (!Elements.Contains(Row))
+        {
+            Elements.Add(Row);
+        }
+    }
+
+    // Place the shown rows one under the other, from the top
+    public void Initialise()
+    {
+        Elements.RemoveAll(Row => Row == null);
+        Priority.RemoveAll(Row => Row == null);
+
+        List<GameObject> Order = new List<GameObject>(Priority);
+        foreach (GameObject Row in Elements)
+        {
+            if (!Order.Contains(Row))
+            {
+                Order.Add(Row);
+            }
+        }
+
+        float YPos = 0.0f;
+
+        foreach (GameObject Row in Order)
+        {
+            if (!Row.activeSelf)
+            {
+                continue;
+            }
+
+            RectTransform T = Row.GetComponent<RectTransform>();
+            if (T == null)
+            {
+                continue;
+            }
+
+            float Height = T.rect.height;
+            T.anchoredPosition = new Vector2(T.anchoredPosition.x, YPos - Height * (1.0f - T.pivot.y));
+            YPos -= Height;
+        }
+    }
+
+    // Move a row to the top, or back to its own place
+    public void SetPriority(GameObject Row, bool IsPriority)
+    {
+        Priority.Remove(Row);
+
+        if (IsPriority)
+        {
+            Priority.Insert(0, Row);
+        }
+
+        Initialise();
+    }
+
+    public void Show(GameObject Row)
+    {
+        Row.SetActive(true);
+        Initialise();
+    }
+}

@@ -1,0 +1,4 @@
+public interface ISharedPropertyUser
+{
+    void PropertyUpdated();
+}

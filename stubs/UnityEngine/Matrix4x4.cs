@@ -1,0 +1,77 @@
+// Stand-in for Unity's Matrix4x4: a 4x4 float matrix (column vectors, m<row><column>). Not Unity's code.
+using System;
+
+namespace UnityEngine
+{
+	public struct Matrix4x4
+	{
+		public float m00, m01, m02, m03;
+		public float m10, m11, m12, m13;
+		public float m20, m21, m22, m23;
+		public float m30, m31, m32, m33;
+
+		public float this[int row, int column]
+		{
+			get
+			{
+				switch (row * 4 + column)
+				{
+					case 0: return m00; case 1: return m01; case 2: return m02; case 3: return m03;
+					case 4: return m10; case 5: return m11; case 6: return m12; case 7: return m13;
+					case 8: return m20; case 9: return m21; case 10: return m22; case 11: return m23;
+					case 12: return m30; case 13: return m31; case 14: return m32; case 15: return m33;
+				}
+				throw new IndexOutOfRangeException("Invalid matrix index!");
+			}
+			set
+			{
+				switch (row * 4 + column)
+				{
+					case 0: m00 = value; return; case 1: m01 = value; return; case 2: m02 = value; return; case 3: m03 = value; return;
+					case 4: m10 = value; return; case 5: m11 = value; return; case 6: m12 = value; return; case 7: m13 = value; return;
+					case 8: m20 = value; return; case 9: m21 = value; return; case 10: m22 = value; return; case 11: m23 = value; return;
+					case 12: m30 = value; return; case 13: m31 = value; return; case 14: m32 = value; return; case 15: m33 = value; return;
+				}
+				throw new IndexOutOfRangeException("Invalid matrix index!");
+			}
+		}
+
+		public static Matrix4x4 identity { get { Matrix4x4 m = new Matrix4x4(); m.m00 = m.m11 = m.m22 = m.m33 = 1f; return m; } }
+
+		// Translation * Rotation * Scale: scales, then rotates, then moves a point.
+		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
+		{
+			Vector3 cx = q * new Vector3(s.x, 0f, 0f), cy = q * new Vector3(0f, s.y, 0f), cz = q * new Vector3(0f, 0f, s.z);
+			Matrix4x4 m = new Matrix4x4();
+			m.m00 = cx.x; m.m01 = cy.x; m.m02 = cz.x; m.m03 = pos.x;
+			m.m10 = cx.y; m.m11 = cy.y; m.m12 = cz.y; m.m13 = pos.y;
+			m.m20 = cx.z; m.m21 = cy.z; m.m22 = cz.z; m.m23 = pos.z;
+			m.m33 = 1f;
+			return m;
+		}
+
+		public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
+		{
+			Matrix4x4 m = new Matrix4x4();
+			for (int r = 0; r < 4; r++)
+				for (int c = 0; c < 4; c++)
+					m[r, c] = a[r, 0] * b[0, c] + a[r, 1] * b[1, c] + a[r, 2] * b[2, c] + a[r, 3] * b[3, c];
+			return m;
+		}
+
+		// Full projective transform of a point (divides by w).
+		public Vector3 MultiplyPoint(Vector3 p)
+		{
+			float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
+			return MultiplyPoint3x4(p) / (w == 0f ? 1f : w);
+		}
+
+		// Affine transform of a point (bottom row ignored).
+		public Vector3 MultiplyPoint3x4(Vector3 p)
+		{
+			return new Vector3(m00 * p.x + m01 * p.y + m02 * p.z + m03,
+				m10 * p.x + m11 * p.y + m12 * p.z + m13,
+				m20 * p.x + m21 * p.y + m22 * p.z + m23);
+		}
+	}
+}
