@@ -57,6 +57,9 @@ public class ARDIServer : MonoBehaviour
 
 
     Thread                  MonitorThread;
+    volatile bool           Discovered;
+
+    public string           DiscoveryAddress = "255.255.255.255";
 
     public enum ConnectionStatus
     {
@@ -219,7 +222,7 @@ public class ARDIServer : MonoBehaviour
         if ((RealServerName != null) && (RealServerName != string.Empty))
         {
             // Connect to last server we successfully connected to
-            if ((RealSiteName != null) && (RealSiteName != string.Empty))
+            if ((RealSiteName != null) && (RealSiteName != string.Empty) && (RealServerName.IndexOf("/s/") == -1))
             {
                 RealServerName = RealServerName + "/s/" + RealSiteName;
             }
@@ -244,6 +247,7 @@ public class ARDIServer : MonoBehaviour
 
         if ( !Passive )
         {
+            m_ConStatus = ConnectionStatus.searching;
             MonitorThread = new Thread(new ThreadStart(ClientThread));
             MonitorThread.Start();
         }
@@ -343,6 +347,7 @@ public class ARDIServer : MonoBehaviour
         {
             ARDI.AutoDiscoveryClient discoverer = new ARDI.AutoDiscoveryClient();
             discoverer.ServerName = "ARDI";
+            discoverer.BroadcastAddress = DiscoveryAddress;
             ARDI.AutoDiscoveryClient.ServerDetails det = discoverer.GetRunningServer();
 
             if ( det != null )
@@ -355,12 +360,24 @@ public class ARDIServer : MonoBehaviour
                     {
                         WebServerURL = det.Endpoint.Address.ToString();
                         ShowMessage("Connecting To " + WebServerURL);
+                        Discovered = true;
+                        return;
                     }
                 }
                 catch
                 {
                 }
             }
+        }
+        m_ConStatus = ConnectionStatus.disconnected;
+    }
+
+    void Update()
+    {
+        if ( Discovered )
+        {
+            Discovered = false;
+            Connect(WebServerURL + ":" + WebPortNumber);
         }
     }
     void ShowMessage( string Msg )

@@ -16,13 +16,14 @@ namespace ARDI
 
         public int PortNumber = 19250;
         public string ServerName = "ARDI";
+        public string BroadcastAddress = "255.255.255.255";
 
         public ServerDetails GetRunningServer()
         {
             UdpClient udpClient = new UdpClient();
             udpClient.EnableBroadcast = true;
             udpClient.Client.ReceiveTimeout = 5000;                         // We should get a response within 5 seconds
-            IPEndPoint broadcast = new IPEndPoint(IPAddress.Parse("255.255.255.255"), PortNumber);
+            IPEndPoint broadcast = new IPEndPoint(IPAddress.Parse(BroadcastAddress), PortNumber);
 
             try
             {
