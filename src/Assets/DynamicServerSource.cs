@@ -39,6 +39,8 @@ public class DynamicServerSource : MonoBehaviour {
 		Subscribed=false;
 		Subscription = string.Empty;
 		string url = ExistingServer + "/unsubscribe";
+		if (url.ToLower().IndexOf("http") == -1)
+			url = "http://" + url;
 		WWW query = new WWW(url + "?id=" + Sub);
 		yield return query;
 	}
