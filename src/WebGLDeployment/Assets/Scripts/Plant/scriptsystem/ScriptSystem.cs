@@ -494,6 +494,11 @@ public class ScriptSystem : MonoBehaviour
                         continue;
                     }
 
+                    if (FI.FieldType == typeof(XmlNode))
+                    {
+                        FI.SetValue(OInstance, CurrentNode);
+                    }
+
                     string SearchName = FI.Name.ToLower();
 
                     foreach (XmlAttribute XA in CurrentNode.Attributes)
@@ -561,7 +566,7 @@ public class ScriptSystem : MonoBehaviour
 
         if (Ret == null)
         {
-            if(CN.ParentNode != null && CN.ParentNode.Name != "script")
+            if(CN.ParentNode != null && CN.ParentNode.Name != "script" && Parents.Count > 0)
             {
                 ScriptStep Parent = Parents[Parents.Count - 1];
                 Parents.RemoveAt(Parents.Count - 1);

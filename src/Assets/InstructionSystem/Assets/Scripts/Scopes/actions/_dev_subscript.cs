@@ -13,6 +13,11 @@ public class SubScriptStep : ScriptStep
         Script.CameraReturn = ScriptSystem.CameraOnFinish.leave;
     }
 
+    public override bool AllowChildren()
+    {
+        return false;
+    }
+
     public override void OnUpdate()
     {
         if (!Script.Playing) { Finished(); }

@@ -6,7 +6,7 @@ public class moveobject : ScriptStep
 
     public string To;
 
-    public string Offset;
+    public string Offset = "";
 
     public float Timing = 2.0f;
 

@@ -4,7 +4,7 @@ public class pointer : ScriptStep
 {
     public string Target;
     public string Obj;
-    public string Offset;
+    public string Offset = "";
 
     private Quaternion Start;
 

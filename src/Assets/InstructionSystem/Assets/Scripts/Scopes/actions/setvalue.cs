@@ -3,9 +3,9 @@ using UnityEngine;
 public class setvalue : ScriptStep
 {
     protected BindingReflectionOptions T;
-    private string Target = "";
-    private string Property = "";
-    private string Value = "";
+    public string Target = "";
+    public string Property = "";
+    public string Value = "";
 
     private string OldValue = "";
 
