@@ -7,6 +7,7 @@ public class ConnectionDetails : UITransition {
     public UITransition SiteList;
     public GameObject DemoButton;
     public Text Status;
+    public string DemoAddress = "USERNAME:PASSWORD@ademo.example";
     ARDIServer Srv;
     ARDIServer.ConnectionStatus m_LastStatus = ARDIServer.ConnectionStatus.failed;
     float WarningTimer = -1.0f;
@@ -18,7 +19,7 @@ public class ConnectionDetails : UITransition {
 	}
 
     public void OpenADemo() {
-        Srv.Connect("USERNAME:PASSWORD@ademo.example",true);
+        Srv.Connect(DemoAddress,true);
       
     }
 
