@@ -429,6 +429,7 @@ public class CameraAndMovement : MonoBehaviour, IControlMethod {
             if (ControlSystem.isLocked) {
                 MovementVector = Vector3.zero;
                 motor.inputMoveDirection = MovementVector;
+                return;
             }
 
             motor.inputMoveDirection = (transform.rotation * (Move * MovementSensitivity));
@@ -450,7 +451,7 @@ public class CameraAndMovement : MonoBehaviour, IControlMethod {
         if (RedirectY) {
             rotationY = -transform.localEulerAngles.x;
         } else {
-            rotationY = transform.localEulerAngles.x;
+            rotationY = Mode == ControlMethod.Touchscreen2 ? transform.localEulerAngles.x : -transform.localEulerAngles.x;
         }
 
         if (rotationY > maximumY || rotationY < minimumY) {

@@ -42,7 +42,7 @@ public class MoveTo : MonoBehaviour
 		Vector3 dist;
 				
 		try { dist = this.transform.position-Target.position;  }
-		catch { GameObject.Destroy(this); return; }
+		catch { ControlSystem.UnlockControl(this.gameObject); GameObject.Destroy(this); return; }
 		dist.y = 0;
 		
 		float mag = dist.magnitude;
