@@ -18,7 +18,7 @@ namespace UnityEngine
 
 		public Vector3 position
 		{
-			get { return m_Parent is null ? m_LocalPosition : m_Parent.TransformPoint(m_LocalPosition); }
+			get { if (dead) throw new System.NullReferenceException("The object of type 'Transform' has been destroyed but you are still trying to access it."); return m_Parent is null ? m_LocalPosition : m_Parent.TransformPoint(m_LocalPosition); }
 			set { m_LocalPosition = m_Parent is null ? value : m_Parent.InverseTransformPoint(value); }
 		}
 		public Quaternion rotation

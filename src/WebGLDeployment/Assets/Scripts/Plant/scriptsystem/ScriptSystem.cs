@@ -122,6 +122,8 @@ public class ScriptSystem : MonoBehaviour
         ScriptSystem SS = Host.AddComponent<ScriptSystem>();
         SS.FocusedObject = null;
 
+        if (SS.BlockAtEnd)
+            Node.AppendChild(Node.OwnerDocument.CreateElement("block"));
         SS.StepList = Node.ChildNodes;
         SS.PlayPending = true;
         SS.Playing = true;
@@ -297,6 +299,7 @@ public class ScriptSystem : MonoBehaviour
             Reset();
         }
 
+        if (CleanupAtEnd)
         for (int i = Complete.Count - 1; i >= 0; i--)
         {
             Complete[i].Cleanup();
@@ -318,6 +321,7 @@ public class ScriptSystem : MonoBehaviour
 
                 MT.Target = CameraOrigin.transform;
                 MT.enabled = true;
+                CameraOrigin = null;
             }
 
             if (CameraReturn == CameraOnFinish.restore)
@@ -352,6 +356,8 @@ public class ScriptSystem : MonoBehaviour
             XmlDocument XDoc = new XmlDocument();
             XDoc.XmlResolver = null;
             XDoc.LoadXml(ScriptName.Substring(1));
+            if (BlockAtEnd)
+                XDoc.ChildNodes[0].AppendChild(XDoc.CreateElement("block"));
 
             StepList = XDoc.ChildNodes[0].ChildNodes;
             InLine = true;

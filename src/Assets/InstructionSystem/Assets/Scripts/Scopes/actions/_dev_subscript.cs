@@ -11,6 +11,7 @@ public class SubScriptStep : ScriptStep
     {
         Script = ScriptSystem.RunSubscript(Node, Parent);
         Script.CameraReturn = ScriptSystem.CameraOnFinish.leave;
+        Script.CameraControl = false;
     }
 
     public override bool AllowChildren()

@@ -13,6 +13,7 @@ public class option : ScriptStep
 
         if (name == "nocameralock")
         {
+            if (Parent.CameraControl) { ControlSystem.UnlockControl(Parent.gameObject); }
             Parent.CameraControl = false;
         }
 
