@@ -53,6 +53,7 @@ namespace UnityEngine
 		static GUISkin s_Skin, s_Default;
 		static List<string> s_Drawn = new List<string>(), s_Last = new List<string>();
 		static List<string> s_Pending = new List<string>(), s_Armed = new List<string>();
+		static List<(Texture texture, Color color)> s_Textures = new List<(Texture, Color)>(), s_LastTextures = new List<(Texture, Color)>();
 
 		public static Color color { get; set; } = Color.white;
 		public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
@@ -83,17 +84,19 @@ namespace UnityEngine
 			return s_Armed.Remove(text ?? "");
 		}
 
-		public static void DrawTexture(Rect position, Texture image) { }
+		public static void DrawTexture(Rect position, Texture image) { s_Textures.Add((image, color)); }
 		public static void BeginGroup(Rect position) { }
 		public static void EndGroup() { }
 
 		// Host side (Host.Frame, HostGui.cs).
 		internal static void Press(string text) { s_Pending.Add(text ?? ""); }
 		internal static IReadOnlyList<string> LastDrawn { get { return s_Last.AsReadOnly(); } }
+		internal static IReadOnlyList<(Texture texture, Color color)> LastTextures { get { return s_LastTextures.AsReadOnly(); } }
 
 		internal static void HostBeginPass()
 		{
 			s_Drawn = new List<string>();
+			s_Textures = new List<(Texture, Color)>();
 			s_Armed = s_Pending;
 			s_Pending = new List<string>();
 			color = Color.white;
@@ -105,6 +108,8 @@ namespace UnityEngine
 		{
 			s_Last = s_Drawn;
 			s_Drawn = new List<string>();
+			s_LastTextures = s_Textures;
+			s_Textures = new List<(Texture, Color)>();
 			s_Armed = new List<string>();
 		}
 
@@ -112,6 +117,7 @@ namespace UnityEngine
 		{
 			s_Drawn = new List<string>(); s_Last = new List<string>();
 			s_Pending = new List<string>(); s_Armed = new List<string>();
+			s_Textures = new List<(Texture, Color)>(); s_LastTextures = new List<(Texture, Color)>();
 			color = Color.white; matrix = Matrix4x4.identity; s_Skin = null;
 		}
 	}

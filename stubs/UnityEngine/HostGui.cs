@@ -10,5 +10,8 @@ namespace UnityEngine
 
 		// The texts drawn (labels, boxes, buttons; empty ones left out) in the last OnGUI pass, in drawing order.
 		public static IReadOnlyList<string> Drawn { get { return GUI.LastDrawn; } }
+
+		// The textures drawn in the last OnGUI pass with the GUI.color each was drawn in, in drawing order.
+		public static IReadOnlyList<(Texture texture, Color color)> DrawnTextures { get { return GUI.LastTextures; } }
 	}
 }
