@@ -419,6 +419,7 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 
             if (Physics.Raycast(this.transform.position, this.transform.forward, out RHit, Distance, ColliderLayer))
             {
+                Lock = true;
                 if (RHit.transform.gameObject != Target)
                 {
                     Target = RHit.transform.gameObject;

@@ -20,6 +20,7 @@ public class AnimateAndSet : Interaction
 
     public override void Interact(Interactor I)
     {
+        WasAnimating = false;
         if (Anim != null)
         {
             Target.GetComponent<Animation>().Play(Anim.name);
@@ -47,6 +48,7 @@ public class AnimateAndSet : Interaction
             if (WasAnimating)
             {
                 Prop.Set(VariableValue);
+                State = null;
                 Running = false;
             }
         }

@@ -61,10 +61,10 @@ public abstract class Interaction : MonoBehaviour
 
         if (Conditions.Length == 0) return true;        // No Conditions, might not be a good idea...
 
-        bool Success = true;
         int conS = 0;
         foreach (InteractionLink il in Conditions)
         {
+            bool Success = true;
             if (il.Prop == null)
             {
                 il.Prop = InteractionSystem.Link(gameObject, il.Variable);
@@ -88,7 +88,7 @@ public abstract class Interaction : MonoBehaviour
             if (Success) conS++;
         }
 
-        if (Action == ConditionType.all && Success) return true;
+        if (Action == ConditionType.all && conS == Conditions.Length) return true;
         if (Action == ConditionType.none && conS == 0) return true;
         return false;
     }
