@@ -22,5 +22,10 @@ public class ARMode : MonoBehaviour
 
     private void ReloadAllMarkers()
     {
+        foreach (AR2DElement E in FindObjectsOfType(typeof(AR2DElement)))
+        {
+            AR2DCanvas.Unregister(E.gameObject);
+            AR2DCanvas.Register(E.gameObject, E);
+        }
     }
 }

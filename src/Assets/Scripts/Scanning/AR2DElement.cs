@@ -493,12 +493,12 @@ public class AR2DElement : MonoBehaviour, IAR2D {
     {
         Debug.LogError("ARDI Request Error Message: '" + Msg + "'");
 
-        if (Msg == "404 Not Found")
+        if (Msg.StartsWith("404 Not Found"))
         {
             Msg = "Your server did not respond correctly to the ARDI request. Please ensure your connection settings are correct.";
         }
 
-        if (Msg.Equals("Invalid Authentication Code"))
+        if (Msg.StartsWith("Invalid Authentication Code"))
         {
             Msg = "This ARDI server requires a username and password - you can not access this data without valid credentials.";
         }

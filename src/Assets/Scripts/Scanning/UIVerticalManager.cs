@@ -7,16 +7,23 @@ public class UIVerticalManager : MonoBehaviour {
 
     private List<GameObject> Elements = new List<GameObject>(); // In their original order
     private List<GameObject> Priority = new List<GameObject>(); // Latest first
+    private float Top; // Top of the first row, where the caller placed it
 
     public void AddElement(GameObject Row)
     {
+        RectTransform R = Row.GetComponent<RectTransform>();
+        if (Elements.Count == 0 && R != null)
+        {
+            Top = R.anchoredPosition.y + R.rect.height * (1.0f - R.pivot.y);
+        }
+
         if (!Elements.Contains(Row))
         {
             Elements.Add(Row);
         }
     }
 
-    // Place the shown rows one under the other, from the top
+    // Place the shown rows one under the other, from the top of the first row
     public void Initialise()
     {
         Elements.RemoveAll(Row => Row == null);
@@ -31,7 +38,7 @@ public class UIVerticalManager : MonoBehaviour {
             }
         }
 
-        float YPos = 0.0f;
+        float YPos = Top;
 
         foreach (GameObject Row in Order)
         {
