@@ -249,6 +249,8 @@ public class MapLoader : MonoBehaviour {
 		XmlDocument doc = new XmlDocument();
 		try {
 		doc.LoadXml(S);
+		if (doc.DocumentElement.Name == "error")
+			LoadingPanel.transform.GetChild(0).GetComponent<Text>().text = doc.GetElementsByTagName("message")[0].InnerText;
 		
 		// Get Bounds
 		XmlNodeList Bounds = doc.GetElementsByTagName("bounds");
@@ -624,6 +626,7 @@ public class MapLoader : MonoBehaviour {
 		if (Assets[0].OnLevel != (LevelNumber+1))
 		{
 			LevelNumber = Assets[0].OnLevel-1;
+			MapTransDest = LevelNumber;
 			CurrentMap = Maps[LevelNumber];
 			if (CurrentMap.Texture == null) 
 			{
@@ -668,6 +671,7 @@ public class MapLoader : MonoBehaviour {
 			if (Assets[1].OnLevel != (LevelNumber+1))
 			{
 				LevelNumber = Assets[1].OnLevel-1;
+				MapTransDest = LevelNumber;
 				CurrentMap = Maps[LevelNumber];
 				if (CurrentMap.Texture == null) 
 				{

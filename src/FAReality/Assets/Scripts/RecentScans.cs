@@ -29,6 +29,7 @@ public class RecentScans : UITransition {
 
     private void RestoreScans() {
         Restoring = true;
+        Scans.Clear();
         string ServerName = ConnectedServer.Replace(".", string.Empty);
         Debug.Log("Restoring Recent Scans From " + ServerName);
         int Ctr = PlayerPrefs.GetInt(ServerName + "ScanCount", 0);
