@@ -17,6 +17,7 @@ public partial class ClientScene
 		BuildCore();
 		BuildConnection();
 		BuildScanning();
+		BuildLive();
 	}
 
 	// The main camera, DataCore with its components, the 2D canvas and the event system
