@@ -12,40 +12,16 @@ using Xunit;
 
 // Search, recent scans, the site map, web links and web images: through the client's scene (ClientScene)
 // connected to the server replacement's main site.
-public class BrowseTests : EngineTest
+public class BrowseTests : ServerTest
 {
-	readonly string DataFile = Path.GetTempFileName();
-	readonly ReplacementServer Server;
 	readonly StringWriter RequestLog = new StringWriter();
 	readonly TextWriter Log;
 	ClientScene Scene;
 
 	public BrowseTests()
 	{
-		File.Copy(ReplacementServer.DefaultDataFile, DataFile, true);
-		Server = new ReplacementServer(DataFile, 0, 0, -1);
 		Log = TextWriter.Synchronized(RequestLog);
 		Server.Log = Log;
-		Server.Start();
-		ClearStatics();
-	}
-
-	public override void Dispose()
-	{
-		base.Dispose();
-		Server.Dispose();
-		File.Delete(DataFile);
-	}
-
-	// The scripts' static lists live as long as the program: a new run starts without them
-	static void ClearStatics()
-	{
-		foreach (Type T in new[] { typeof(MultiTagger), typeof(RecentScans), typeof(SearchUI) })
-			foreach (FieldInfo F in T.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-			{
-				(F.GetValue(null) as IList)?.Clear();
-				(F.GetValue(null) as IDictionary)?.Clear();
-			}
 	}
 
 	void Edit(string from, string to)
@@ -198,7 +174,7 @@ public class BrowseTests : EngineTest
 
 		// The program runs again and connects to the same server
 		Host.Clear();
-		ClearStatics();
+		FreshStart();
 		Connect();
 		Frames(1);
 		Scene.Toggles.ToggleTo("Recent");

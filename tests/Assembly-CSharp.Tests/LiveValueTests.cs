@@ -11,37 +11,9 @@ using Xunit;
 
 // Live values: DynamicServerSource keeps the codes that an overlay (or the pin list) bound current from the
 // server replacement's data service, while the test edits the values in the server's data file.
-public class LiveValueTests : EngineTest
+public class LiveValueTests : ServerTest
 {
-	readonly string DataFile = Path.GetTempFileName();
-	ReplacementServer Server;
 	ClientScene Scene;
-
-	public LiveValueTests()
-	{
-		File.Copy(ReplacementServer.DefaultDataFile, DataFile, true);
-		Server = new ReplacementServer(DataFile, 0, 0, -1);
-		Server.Start();
-		FreshStart();
-	}
-
-	// Markers and pins are kept in statics, which outlive the engine's objects but not the program
-	static void FreshStart()
-	{
-		foreach (System.Type T in new[] { typeof(MultiTagger), typeof(PinList) })
-			foreach (FieldInfo F in T.GetFields(BindingFlags.Static | BindingFlags.NonPublic))
-			{
-				(F.GetValue(null) as IList)?.Clear();
-				(F.GetValue(null) as IDictionary)?.Clear();
-			}
-	}
-
-	public override void Dispose()
-	{
-		base.Dispose();
-		Server.Dispose();
-		File.Delete(DataFile);
-	}
 
 	// Edits the server's data file (read again when it changes) in one write
 	void Edit(string pattern, string replacement)

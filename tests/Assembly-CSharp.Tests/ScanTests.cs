@@ -9,34 +9,11 @@ using UnityEngine.UI;
 using Xunit;
 
 // Scanning markers and the asset overlay: the example's scene against the server replacement (in-process).
-public class ScanTests : EngineTest
+public class ScanTests : ServerTest
 {
 	static readonly Vector3 Ahead = new Vector3(0, 0, 1);
 	static readonly string[] Icons = { "(icon) AlertIcon", "(icon) UpstreamAlertIcon", "(icon) IsolationIcon (grey)", "(icon) ZeroEnergyIcon (red)" };
-	readonly string DataFile = Path.GetTempFileName();
-	readonly ReplacementServer Server;
 	ClientScene Scene;
-
-	public ScanTests()
-	{
-		File.Copy(ReplacementServer.DefaultDataFile, DataFile, true);
-		Server = new ReplacementServer(DataFile, 0, 0, -1);
-		Server.Start();
-		// These keep scans, locks, history and pins in statics: a fresh app each test
-		foreach (Type T in new[] { typeof(MultiTagger), typeof(RecentScans), typeof(PinList), typeof(SearchUI) })
-			foreach (FieldInfo F in T.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-			{
-				(F.GetValue(null) as IList)?.Clear();
-				(F.GetValue(null) as IDictionary)?.Clear();
-			}
-	}
-
-	public override void Dispose()
-	{
-		base.Dispose();
-		Server.Dispose();
-		File.Delete(DataFile);
-	}
 
 	string Address { get { return "admin:secret@" + Server.WebAddress + "/s/main"; } }
 
