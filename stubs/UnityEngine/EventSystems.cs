@@ -1,6 +1,4 @@
 // Stand-in for Unity's UnityEngine.EventSystems (UIBehaviour, EventSystem, BaseEventData, PointerEventData): plain selection state. Not Unity's code.
-using UnityEngine;
-
 namespace UnityEngine.EventSystems
 {
 	public abstract class UIBehaviour : MonoBehaviour

@@ -1,6 +1,4 @@
 // Stand-in host surface for the services (input, screen, gyroscope, PlayerPrefs file, Application records). Not Unity's code; src/ does not call these.
-using System;
-
 namespace UnityEngine
 {
 	public static partial class Host

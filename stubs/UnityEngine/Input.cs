@@ -1,16 +1,11 @@
 // Stand-in for Unity's Input, KeyCode, Touch, TouchPhase and Gyroscope: per-frame input state that the host sets. Not Unity's code.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public enum KeyCode
 	{
-		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		Delete = 127, UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-		RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
+		Tab = 9, Return = 13, Escape = 27, Space = 32, E = 101, LeftShift = 304,
 	}
 
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
@@ -56,7 +51,6 @@ namespace UnityEngine
 		public static float GetAxis(string axisName) { float v; return axes.TryGetValue(axisName, out v) ? v : 0f; }
 		public static bool GetKey(KeyCode key) { return held.Contains((int)key); }
 		public static bool GetKeyDown(KeyCode key) { return down.Contains((int)key); }
-		public static bool GetKeyUp(KeyCode key) { return up.Contains((int)key); }
 		public static bool GetMouseButton(int button) { return held.Contains(-1 - button); }
 		public static bool GetMouseButtonDown(int button) { return down.Contains(-1 - button); }
 		public static bool GetMouseButtonUp(int button) { return up.Contains(-1 - button); }

@@ -6,7 +6,6 @@ namespace UnityEngine
 	public struct Mathf
 	{
 		public const float PI = (float)Math.PI;
-		public const float Deg2Rad = PI / 180f;
 		public const float Rad2Deg = 180f / PI;
 
 		public static float Abs(float f) { return Math.Abs(f); }

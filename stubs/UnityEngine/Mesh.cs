@@ -11,14 +11,13 @@ namespace UnityEngine
 		readonly List<int[]> m_Submeshes = new List<int[]>();
 
 		public Vector3[] vertices { get { return (Vector3[])m_Vertices.Clone(); } set { m_Vertices = value != null ? (Vector3[])value.Clone() : new Vector3[0]; } }
-		public Vector3[] normals { get { return (Vector3[])m_Normals.Clone(); } set { m_Normals = value != null ? (Vector3[])value.Clone() : new Vector3[0]; } }
+		public Vector3[] normals { get { return (Vector3[])m_Normals.Clone(); } }
 		public Vector2[] uv { get { return (Vector2[])m_Uv.Clone(); } set { m_Uv = value != null ? (Vector2[])value.Clone() : new Vector2[0]; } }
 
-		// All submeshes' triangles; setting makes a single submesh.
+		// All submeshes' triangles.
 		public int[] triangles
 		{
 			get { List<int> all = new List<int>(); foreach (int[] t in m_Submeshes) all.AddRange(t); return all.ToArray(); }
-			set { m_Submeshes.Clear(); SetTriangles(value, 0); }
 		}
 
 		public void Clear()
@@ -49,27 +48,13 @@ namespace UnityEngine
 			for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
 			m_Normals = n;
 		}
-
-		internal Mesh Copy()
-		{
-			Mesh m = new Mesh { name = name + " Instance", m_Vertices = m_Vertices, m_Normals = m_Normals, m_Uv = m_Uv };
-			m.m_Submeshes.AddRange(m_Submeshes);
-			return m;
-		}
 	}
 
 	public class MeshFilter : Component
 	{
 		[SerializeField] Mesh m_Mesh;
-		bool ownsMesh;
 
-		public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; ownsMesh = false; } }
-		// Unity's rule: reading mesh gives this filter its own copy of the shared mesh.
-		public Mesh mesh
-		{
-			get { if (!ownsMesh) { m_Mesh = m_Mesh != null ? m_Mesh.Copy() : new Mesh(); ownsMesh = true; } return m_Mesh; }
-			set { m_Mesh = value; ownsMesh = true; }
-		}
+		public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
 	}
 
 	public class TextMesh : Component

@@ -4,11 +4,9 @@ namespace UnityEngine
 	public struct RaycastHit
 	{
 		internal Vector3 m_Point;
-		internal float m_Distance;
 		internal Transform m_Transform;
 
 		public Vector3 point { get { return m_Point; } }
-		public float distance { get { return m_Distance; } }
 		public Transform transform { get { return m_Transform; } }
 	}
 
@@ -36,7 +34,6 @@ namespace UnityEngine
 				if (!Enter(origin, dir, r.bounds, out t) || t > maxDistance || t >= best) continue;
 				best = t;
 				hitInfo.m_Point = origin + dir * t;
-				hitInfo.m_Distance = t;
 				hitInfo.m_Transform = go.transform;
 			}
 			return best != float.PositiveInfinity;

@@ -52,7 +52,6 @@ namespace UnityEngine
 				}
 				return new Vector3(Wrap(ex), Wrap(ey), Wrap(ez));
 			}
-			set { this = Euler(value); }
 		}
 
 		static float Wrap(double radians)

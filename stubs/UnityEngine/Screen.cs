@@ -1,6 +1,4 @@
 // Stand-in for Unity's Screen, SleepTimeout, Cursor and SystemInfo: values the host sets (desktop defaults). Not Unity's code.
-using System;
-
 namespace UnityEngine
 {
 	public static class Screen

@@ -1,9 +1,7 @@
 // Stand-in for Unity's Texture, Texture2D, Sprite, MovieTexture and FilterMode: sizes and settings only, no pixels. Not Unity's code.
-using System;
-
 namespace UnityEngine
 {
-	public enum FilterMode { Point, Bilinear, Trilinear }
+	public enum FilterMode { Bilinear = 1, Trilinear }
 
 	public class Texture : Object
 	{

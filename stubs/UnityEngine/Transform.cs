@@ -26,7 +26,7 @@ namespace UnityEngine
 			get { return m_Parent is null ? m_LocalRotation : m_Parent.rotation * m_LocalRotation; }
 			set { m_LocalRotation = m_Parent is null ? value : Quaternion.Inverse(m_Parent.rotation) * value; }
 		}
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
+		public Vector3 eulerAngles { get { return rotation.eulerAngles; } }
 		public Vector3 lossyScale { get { return m_Parent is null ? m_LocalScale : Mul(m_Parent.lossyScale, m_LocalScale); } }
 
 		public Vector3 forward { get { return rotation * Vector3.forward; } }

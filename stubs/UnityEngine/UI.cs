@@ -1,5 +1,4 @@
 // Stand-in for Unity's UnityEngine.UI (Graphic, Text, Image, Selectable, Button, InputField, ScrollRect): plain state, nothing drawn. Not Unity's code.
-using UnityEngine;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
