@@ -29,6 +29,7 @@ public static class Program
 		finally
 		{
 			Host.Clear();
+			Host.PlayerPrefsPath = Host.PlayerPrefsPath; // drops unsaved values, so nothing writes the file again at exit
 			File.Delete(Host.PlayerPrefsPath);
 		}
 	}

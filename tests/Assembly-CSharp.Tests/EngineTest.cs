@@ -20,6 +20,7 @@ public abstract class EngineTest : IDisposable
 	public virtual void Dispose()
 	{
 		Host.Clear();
+		Host.PlayerPrefsPath = Prefs; // drops unsaved values, so nothing writes the file again at exit
 		File.Delete(Prefs);
 	}
 
