@@ -27,6 +27,8 @@ namespace UnityEngine
 			root.name = source.name + "(Clone)";
 			foreach (var pair in map)
 				if (pair.Key is Component) CopyFields(pair.Key, pair.Value, map, 0);
+			root.transform.position = source.transform.position; // a clone at the top keeps the original's world pose
+			root.transform.rotation = source.transform.rotation;
 			foreach (GameObject g in made)
 				for (int i = 1; i < g.components.Count; i++) g.components[i].EngineAwake();
 			if (root.activeInHierarchy) root.Activated(true);
