@@ -65,14 +65,6 @@ public class BrowseTests : ServerTest
 		return Shown;
 	}
 
-	static GameObject Find(GameObject root, string name)
-	{
-		foreach (Transform T in root.GetComponentsInChildren<Transform>(true))
-			if (T.name == name)
-				return T.gameObject;
-		return null;
-	}
-
 	static string Label(GameObject root, string name)
 	{
 		GameObject G = Find(root, name);

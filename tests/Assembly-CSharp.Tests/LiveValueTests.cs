@@ -63,14 +63,6 @@ public class LiveValueTests : ServerTest
 		return null;
 	}
 
-	static GameObject Find(GameObject root, string name)
-	{
-		foreach (Transform T in root.GetComponentsInChildren<Transform>(true))
-			if (T.name == name)
-				return T.gameObject;
-		return null;
-	}
-
 	static string Value(GameObject row)
 	{
 		return Find(row, "Value").GetComponent<Text>().text;

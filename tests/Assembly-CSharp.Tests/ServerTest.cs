@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Reflection;
 using ArdiServerReplacement;
+using UnityEngine;
 
 // A test of the AR client against the server replacement, run in-process on a copy of its demo data file.
 public abstract class ServerTest : EngineTest
@@ -28,6 +29,15 @@ public abstract class ServerTest : EngineTest
 				(F.GetValue(null) as IList)?.Clear();
 				(F.GetValue(null) as IDictionary)?.Clear();
 			}
+	}
+
+	// An object by name anywhere under root, shown or not
+	protected static GameObject Find(GameObject root, string name)
+	{
+		foreach (Transform T in root.GetComponentsInChildren<Transform>(true))
+			if (T.name == name)
+				return T.gameObject;
+		return null;
 	}
 
 	public override void Dispose()
