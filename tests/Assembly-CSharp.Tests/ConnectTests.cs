@@ -155,7 +155,10 @@ public class ConnectTests : EngineTest
 			RunUntil(() => Errors.ToString().Contains("Authentication Failed"));
 		}
 		finally { Console.SetError(Before); }
-		Assert.Equal(Status.connected, A.Connection);   // verified before the login (ARDI-API O5)
+		Frames(1);
+		Assert.Equal(Status.authrequired, A.Connection);
+		Assert.Equal("This Server Requires Authentication", C.Details.Status.text);
+		Assert.True(C.Details.IsOpen);
 		Assert.False(A.Connected || A.LoggedIn);
 		Assert.Empty(A.AuthCode);
 	}

@@ -867,6 +867,10 @@ public class ARDIServer : MonoBehaviour
                                     ButtonAnimator.SetBool("Connected", true);
                                 }
                             }
+                            else
+                            {
+                                m_ConStatus = ConnectionStatus.authrequired;
+                            }
 
                             m_Authenticated = false;
                         }
@@ -889,6 +893,10 @@ public class ARDIServer : MonoBehaviour
                                     {
                                         ButtonAnimator.SetBool("Connected", true);
                                     }
+                                }
+                                else
+                                {
+                                    m_ConStatus = ConnectionStatus.authrequired;
                                 }
                                 m_Authenticated = false;
                             }
