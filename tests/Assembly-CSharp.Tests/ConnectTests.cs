@@ -230,6 +230,10 @@ public class ConnectTests : EngineTest
 		Assert.Equal(new[] { Main }, Stored());
 		Assert.Equal(new[] { "admin@" + S.WebAddress + "/s/main" }, Rows<UIServerButton>(C.Servers.ServerList, C.Servers.ServerButton).Select(Label));
 		Assert.Single(Rows<UIServerButton>(C.Servers.ServerList, C.Servers.DeleteButton));
+
+		C.Server.Connect(Main);   // a deleted server stays deleted after further connects
+		RunUntil(() => C.Server.Connected);
+		Assert.Equal(new[] { Main }, Stored());
 	}
 
 	[Fact]

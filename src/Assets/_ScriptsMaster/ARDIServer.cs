@@ -389,7 +389,7 @@ public class ARDIServer : MonoBehaviour
     bool                    AddServerMode;
     string                  CompleteURL;
     
-    void RemoveServer( int x )
+    public void RemoveServer( int x )
     {
         string[]        NewList = new string[RecentAddresses.Length - 1];
         int             n = 0;

@@ -140,7 +140,7 @@ public class ServerBrowser : UITransition {
 
         for(int i = 0;i < RecentAddresses.Length; i++)
         {
-            if (RecentAddresses[i] == SName) continue;
+            if (RecentAddresses[i] == SName) { DataCore.GetCore().GetComponent<ARDIServer>().RemoveServer(i); continue; }
             arry[currIndex] = RecentAddresses[i];
             currIndex++;
         }
