@@ -40,7 +40,7 @@ public static class Program
 		Scene.Server.WebServerURL = address; // ARDIServer.Start connects to it
 		Stopwatch Clock = Stopwatch.StartNew();
 
-		while (!Scene.Server.Connected)
+		while (!Scene.Server.Connected || Scene.Details.IsOpen) // as a user, until the connection panel has closed
 		{
 			ARDIServer.ConnectionStatus Status = Scene.Server.Connection;
 			if (Status == ARDIServer.ConnectionStatus.failed || Status == ARDIServer.ConnectionStatus.authrequired)
