@@ -217,6 +217,17 @@ public class CameraTests : EngineTest
 	}
 
 	[Fact]
+	public void AScriptsEndGivesMouseLookTheViewItRestored()
+	{
+		Transform t = Scene().transform;
+		Make("Lamp").transform.position = new Vector3(0, 3, 9);
+		ScriptSystem s = ScriptSystem.RunScript("<script><rotatecamera target='Lamp' duration='0.5'/></script>");
+		RunUntil(() => !s.Playing);
+		Frames(2);
+		Facing(t, 0, 0);
+	}
+
+	[Fact]
 	public void MoveToWalksToItsTargetThenGivesControlBack()
 	{
 		CameraAndMovement cm = Scene();

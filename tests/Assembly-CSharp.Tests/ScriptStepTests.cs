@@ -41,12 +41,14 @@ public class ScriptStepTests : ScriptScene
 		Speed.Name = "Speed"; Speed.Value = "0";
 		Flow.Name = "Flow"; Flow.Value = "0";
 		Mode.Name = "Mode"; Mode.Value = "off";
-		GameObject Rules = Make("Plant Rules");
-		ScriptSystem S = Play("<setvalue target='Pump' property='layer' value='5'/>" +
-			"<setproperty target='Pump.Mode' amount='auto'/><rulesystem on='no'/>" +
-			"<animateproperty target='Pump.Speed' value='100' duration='2'/><animatepropertysmooth target='Pump.Flow' value='100' duration='2'/>");
+		GameObject Rules = Make("Plant Rules"), Lamp = Make("Lamp"), Beacon = Hidden("Beacon", Pump);
+		ScriptSystem S = Play("<setvalue target='Pump' property='layer' value='5'/><setvalue target='Lamp' property='active' value='false'/>" +
+			"<setvalue target='Pump/Beacon' property='active' value='true'/><setproperty target='Pump.Mode' amount='auto'/><rulesystem on='no'/>" +
+			"<animateproperty target='Pump.Speed' value='100' duration='2'/><animatepropertysmooth target='Pump.Flow' value='100' duration='2'/><block/><rulesystem on='yes'/>");
 		Frames(16);   // a quarter of the way
 		Assert.Equal(5, Pump.layer);
+		Assert.False(Lamp.activeSelf);
+		Assert.True(Beacon.activeSelf);                 // 'true' reads as true
 		Assert.Equal("auto", Mode.Value);
 		Assert.False(Rules.activeSelf);
 		float Linear = float.Parse(Speed.Value), Smooth = float.Parse(Flow.Value);
@@ -56,6 +58,8 @@ public class ScriptStepTests : ScriptScene
 		Assert.Equal("100", Speed.Value);
 		Assert.Equal("100", Flow.Value);
 		Assert.Equal(0, Pump.layer);                    // put back at cleanup
+		Assert.True(Lamp.activeSelf && !Beacon.activeSelf);
+		Assert.True(Rules.activeSelf);                  // found again while off
 	}
 
 	[Fact]

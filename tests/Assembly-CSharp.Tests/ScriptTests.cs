@@ -171,8 +171,7 @@ public class ScriptTests : ScriptScene
 		GameObject Plant = Make("Plant");
 		GameObject Pump = Hidden("Pump", Plant), Valve = Hidden("Valve", Plant);
 		Make("Tank").transform.position = new Vector3(4, 0, 0);
-		ScriptSystem S = Play("<comment text='Checking'/>" +
-			"<ifequal a='part' b='pump'><activate target='Plant/Pump'/><moveobject target='Pump' to='Tank' offset='0,0,0' timing='5'/></ifequal>" +
+		ScriptSystem S = Play("<ifequal a='part' b='pump'><activate target='Plant/Pump'/><moveobject target='Pump' to='Tank' offset='0,0,0' timing='5'/></ifequal>" +   // first step with children
 			"<ifequal a='part' b='valve'><activate target='Plant/Valve'/></ifequal>" +
 			"<sparkle/><cancel/><comment text='Done'/><waitforclick/>");   // an unknown step is skipped
 		S.SetValue("part", "pump");

@@ -55,7 +55,7 @@ public class BindingDetail
                 bool Result = false;
                 S = S.ToLower();
 
-                if (S == "yes" || S == "on" || S == "1")
+                if (S == "yes" || S == "on" || S == "1" || S == "true")
                 {
                     Result = true;
                 }

@@ -307,9 +307,6 @@ public class ScriptSystem : MonoBehaviour
 
         if (CameraControl)
         {
-            Debug.Log("Unlocking Camera Control...");
-            ControlSystem.UnlockControl(gameObject);
-
             if (CameraReturn == CameraOnFinish.walkback)
             {
                 MoveTo MT = Camera.main.GetComponent<MoveTo>();
@@ -329,6 +326,9 @@ public class ScriptSystem : MonoBehaviour
                 Camera.main.transform.position = CameraOrigin.transform.position;
                 Camera.main.transform.rotation = CameraOrigin.transform.rotation;
             }
+
+            Debug.Log("Unlocking Camera Control...");
+            ControlSystem.UnlockControl(gameObject);
 
             if (Camera.main.GetComponent<Animation>() != null)
             {
@@ -444,7 +444,7 @@ public class ScriptSystem : MonoBehaviour
 
         while (CurrentNode != null)
         {
-            if (CurrentNode.HasChildNodes && ThisStep.AllowChildren())
+            if (!Assigned && CurrentNode.HasChildNodes && ThisStep.AllowChildren())
             {
                 Parents.Add(ThisStep);
                 CurrentNode = CurrentNode.ChildNodes[0];

@@ -3,10 +3,12 @@ using UnityEngine;
 public class rulesystem : ScriptStep
 {
     public string On = "yes";
+    private static GameObject G;
 
     public override void Begin()
     {
-        GameObject G = GameObject.Find("Plant Rules");
+        if (G == null)
+            G = GameObject.Find("Plant Rules");
 
         if (G != null)
         {
