@@ -31,6 +31,8 @@ public class AudioActiveWhen : MonoBehaviour, ISharedPropertyUser {
             SoundSource = gameObject.AddComponent<AudioSource>();
         }
         if (Prop.Value == OnValue) {
+            WasActive = true;
+            SoundSource.loop = true;
             SoundSource.clip = RunningSound;
             if (RunningSound!=null)
                 SoundSource.Play();

@@ -94,6 +94,12 @@ public class InteractionTests : EngineTest
 		Action<Documentation>(Panel, "Inspect").Action = Interaction.ConditionType.remaining;
 		Action<Documentation>(Panel, "Vent", new InteractionLink { Variable = "Panel.Vent", Value = "1" });
 		Alarm Al = Action<Alarm>(Panel, "Alarm", new InteractionLink { Variable = "Trip.Fault", Value = "1" });
+		GameObject Tank = Part("Tank", "Level", "0");
+		foreach (string Need in new[] { "Sample notequal 0", "Drain greater 20", "Skim greaterequal 90", "Fill less 100", "Top lessequal 20" })
+		{
+			string[] N = Need.Split(' ');
+			Action<Documentation>(Tank, N[0], new InteractionLink { Variable = "Tank.Level", Value = N[2], Comparison = System.Enum.Parse<InteractionLink.ComparisonType>(N[1]) });
+		}
 		Frames(1);
 
 		string Offered() { return string.Join(",", new Interactor(Panel).Interactions); }
@@ -107,6 +113,14 @@ public class InteractionTests : EngineTest
 		InteractionSystem.SetValue("Trip.Fault", "0");
 		Assert.Equal("Reset,Start", Offered());
 		Assert.Equal(new[] { false, true, false }, Al.Changes);
+
+		string Levels = "";
+		foreach (string L in new[] { "0", "20", "100" })
+		{
+			InteractionSystem.SetValue("Tank.Level", L);
+			Levels += string.Join(",", new Interactor(Tank).Interactions) + "; ";
+		}
+		Assert.Equal("Fill,Top; Fill,Sample,Top; Drain,Sample,Skim; ", Levels);   // numbers compared as numbers
 	}
 
 	[Fact]

@@ -147,7 +147,9 @@ public class ResponseTests : EngineTest
 		Set("Tank.Alarm", "2");
 		Assert.Equal(Color.yellow, Flag.material.color);   // the new colour waits for the wind-up
 		Assert.Equal(-1f, Raise.speed);
-		Frames(5, .25f);
+		Frames(3, .25f);
+		Assert.Equal(Color.yellow, Flag.material.color);
+		Frames(2, .25f);
 		Assert.Equal(Color.red, Flag.material.color);
 		Set("Tank.Alarm", "0");
 		Assert.Equal(1f, Raise.normalizedTime);
@@ -166,9 +168,16 @@ public class ResponseTests : EngineTest
 		A.StartupSound = Startup;
 		A.RunningSound = Hum;
 		A.ShutdownSound = Shutdown;
+		Variable("Fan", "On", "1");
+		AudioActiveWhen F = Add<AudioActiveWhen>("Blower");   // on already at Start
+		F.PropertyName = "Fan.On";
+		F.OnValue = "1";
+		F.RunningSound = Hum;
+		F.ShutdownSound = Shutdown;
 		Frames(1, .25f);
-		AudioSource S = A.GetComponent<AudioSource>();
+		AudioSource S = A.GetComponent<AudioSource>(), FS = F.GetComponent<AudioSource>();
 		Assert.False(S.enabled);
+		Assert.True(FS.isPlaying && FS.loop);
 
 		Set("Gen.On", "1");
 		Assert.Same(Startup, S.clip);
@@ -182,6 +191,8 @@ public class ResponseTests : EngineTest
 		Assert.True(S.isPlaying);
 		Frames(3, .25f);
 		Assert.False(S.enabled);
+		Set("Fan.On", "0");
+		Assert.Same(Shutdown, FS.clip);
 	}
 
 	[Fact]

@@ -183,8 +183,10 @@ public class SharedPropertyTests : EngineTest
 		Assert.Equal("5", Value("Pump.Speed"));
 		Frames(6, .25f);
 		Assert.Equal("30", Value("Pump.Speed"));   // the live value replays in its turn
+		InteractionSystem.SetValue("Pump.Speed", "42");
 
 		Sys.StopPlayback();
+		Assert.Equal("42", Value("Pump.Speed"));   // the newest value, not the replayed one
 		InteractionSystem.SetValue("Pump.Speed", "40");
 		Frames(8, .25f);
 		Assert.Equal("40", Value("Pump.Speed"));

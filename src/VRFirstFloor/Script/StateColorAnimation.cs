@@ -40,7 +40,7 @@ public class StateColorAnimation : MonoBehaviour,ISharedPropertyUser
 	{
 		if (NextColorWhenDone)
 		{
-			if (Target.GetComponent<Animation>().isPlaying==true)
+			if (Target.GetComponent<Animation>().isPlaying==false)
 			{
 				this.GetComponent<Renderer>().material.SetColor(MaterialProperty,NextColor);
 				Target.GetComponent<Animation>().Play(Anim.name);

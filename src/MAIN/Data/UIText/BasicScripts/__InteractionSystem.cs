@@ -364,7 +364,7 @@ public class InteractionSystem : MonoBehaviour
         {
             if (!Done.Contains(Cache[i].Prop))
             {
-                Cache[i].Prop.Set(Cache[i].Prop.Value);
+                Cache[i].Prop.Set(Cache[i].Value);
                 Done.Add(Cache[i].Prop);
             }
         }
