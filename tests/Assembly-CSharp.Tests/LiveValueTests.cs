@@ -192,6 +192,14 @@ public class LiveValueTests : ServerTest
 		RunUntil(() => !Icons.AlertObject.activeSelf);
 		Assert.False(LowFlow.GetComponent<Animator>().GetBool("Active"));
 		Assert.True(Y(LowFlow) < Y(Header)); // back in its place under the alerts heading
+
+		// One going active while the alerts are open stays when they close
+		GameObject HighPressure = Row("Alert 7");
+		Alerts.Toggle();
+		Points("101:-1:7=1");
+		RunUntil(() => Y(HighPressure) > Y(Header));
+		Alerts.Toggle();
+		Assert.True(HighPressure.activeSelf);
 	}
 
 	[Fact]

@@ -165,7 +165,7 @@ public class ScanTests : ServerTest
 	{
 		Connect();
 		Scene.ShowMarker(13, Ahead);
-		Assert.Equal("Marker 13 has been retired (Tag # 13)", In<Text>(View("13"), "Message").text);
+		Assert.Equal(new[] { "Error", "Marker 13 has been retired (Tag # 13)" }, Lines(View("13"))); // no "Loading..." left
 		Scene.ShowMarker(99, Ahead);
 		Assert.Equal(new[] { "Marker 99" }, Lines(View("99")));
 		MultiTagger.FalseScanID("999");
@@ -290,20 +290,33 @@ public class ScanTests : ServerTest
 		Assert.Null(ViewOf("44"));
 	}
 
+	// The location pointers shown once no overlay is loading
+	int Pointers()
+	{
+		RunUntil(() => Scene.Canvas.GetComponentsInChildren<ToggleLoadingLock>(true).Length == 0);
+		Frames(1);
+		return Scene.Overlays().Count(O => O.name.StartsWith("Base Position"));
+	}
+
 	[Fact]
 	public void ChangingTheDisplayModeReloadsTheOverlays()
 	{
 		Connect();
 		Scene.ShowMarker(43, Ahead);
+		Scene.ShowMarker(42, Ahead + Vector3.right); // a pointer each for Pump 101 and Pump 102
 		Assert.Equal("  P-101", Lines(View("43"))[2]);
+		Assert.Equal(2, Pointers());
 		Scene.ScanMode.NextScanMode();
 		Assert.Equal("Identify Assets", Scene.ScanMode.Txt.text);
 		Assert.Equal(new[] { "Pump 101", "Site A Building 1", "P-101 - Main cooling water pump" }, Lines(View("43")));
+		Assert.Equal(2, Pointers());
 		Scene.ModeChanger.NextARMode();
 		Assert.Equal(new[] { "Marker 43" }, Lines(View("43")));
+		Assert.Equal(0, Pointers());
 		Scene.ScanMode.NextScanMode();
 		Assert.Equal("Normal Scan", Scene.ScanMode.Txt.text);
 		Assert.Equal("  P-101", Lines(View("43"))[2]);
-		Assert.Single(Scene.Overlays());
+		Assert.Equal(2, Pointers());
+		Assert.Equal(3, Scene.Overlays().Count); // 43's and the pointers (42's own list is hidden)
 	}
 }

@@ -24,6 +24,9 @@ public class ARMode : MonoBehaviour
     {
         foreach (AR2DElement E in FindObjectsOfType(typeof(AR2DElement)))
         {
+            foreach (Transform T in FindObjectsOfType(typeof(Transform))) // Its location pointers (on its offsets): the reload makes them again
+                if (AR2DCanvas.GetParentFor(T.gameObject) != null && AR2DCanvas.GetParentFor(T.gameObject).transform.parent == E.transform)
+                    Destroy(T.gameObject);
             AR2DCanvas.Unregister(E.gameObject);
             AR2DCanvas.Register(E.gameObject, E);
         }

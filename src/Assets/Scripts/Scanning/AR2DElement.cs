@@ -766,6 +766,7 @@ public class AR2DElement : MonoBehaviour, IAR2D {
     private void CreateError(string ErrorMessage, string TagID)
     {
         GameObject ARGO = Error;
+        Destroy(Loader);
         GameObject NewTwoD = Instantiate(ARGO);               
         NewTwoD.transform.SetParent(Overlay.transform, false);
 

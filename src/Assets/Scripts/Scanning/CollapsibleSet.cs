@@ -42,7 +42,7 @@ public class CollapsibleSet : MonoBehaviour {
         {
             foreach (GameObject Row in Opened)
             {
-                if (Row != null)
+                if (Row != null && (Manager == null || !Manager.Priority.Contains(Row))) // Rows with priority stay
                 {
                     Row.SetActive(false);
                 }

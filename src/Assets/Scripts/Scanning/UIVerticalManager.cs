@@ -6,7 +6,7 @@ using System.Collections.Generic;
 public class UIVerticalManager : MonoBehaviour {
 
     private List<GameObject> Elements = new List<GameObject>(); // In their original order
-    private List<GameObject> Priority = new List<GameObject>(); // Latest first
+    internal List<GameObject> Priority = new List<GameObject>(); // Latest first
     private float Top; // Top of the first row, where the caller placed it
 
     public void AddElement(GameObject Row)
