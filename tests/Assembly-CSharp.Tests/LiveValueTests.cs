@@ -235,5 +235,11 @@ public class LiveValueTests : ServerTest
 		RunUntil(() => Row("Run Status") != null && Value(Row("Run Status")) == "Stopped");
 		Assert.Contains("Pump 101", Scene.OverlayLines());
 		Assert.False(Scene.Pins.IsOpen);
+
+		// Another site shows its own pins (none)
+		Scene.Server.Connect("admin:secret@" + Server.WebAddress + "/s/north");
+		RunUntil(() => Scene.Server.Connected && Scene.Server.WebServerURL.EndsWith("/s/north"));
+		Frames(1);
+		Assert.Empty(PinRows());
 	}
 }

@@ -39,6 +39,7 @@ public class PinList : UITransition {
 
     private void RestorePins() {
         Restoring = true;
+        for (int i = Pins.Count - 1; i >= 0; i--) RemovePin(Pins[i].Code); // The previous server's pins
         string ServerName = ConnectedServer.Replace(".", string.Empty);
         Debug.Log("Restoring Pins From " + ServerName);
         int Ctr = PlayerPrefs.GetInt(ServerName + "PinCount", 0);
