@@ -228,13 +228,14 @@ public class BrowseTests : ServerTest
 
 		M.FocusOnLocation();
 		Assert.Equal("Level 1", M.LevelName.text);
+		Assert.Equal((true, false), (M.UpButton.interactable, M.DownButton.interactable)); // up on, down off on the last level
 		Assert.True(Last.activeSelf);
 		Assert.Equal("Last Scan", Label(Last, "Label"));
 		Near(new Vector2(0.7f, 2f / 3f), Panel.pivot);
 		Wait(1.1f);
 		Near(Vector2.zero, Panel.anchoredPosition);
+		RunUntil(() => M.MapPanel.sprite != Ground); // the level's image arrived
 		Assert.Equal(1, Requests("/media/maps/main/level1.png"));
-		Assert.NotSame(Ground, M.MapPanel.sprite);
 
 		M.FocusOnAsset();
 		Assert.Equal("Ground Floor", M.LevelName.text);
@@ -265,21 +266,29 @@ public class BrowseTests : ServerTest
 		Assert.Equal(Web + "/views/map?asset=102&apicode=" + Code.Substring(9), Host.LastURL);
 		Assert.False(Scene.Maps.gameObject.activeSelf);
 
-		Edit("x=\"850\" y=\"450\" level=\"1\"", "");
-		Find(Open("200", "Tank 200"), "Map").GetComponent<MapSceneButton>().ShowMap();
-		Text Message = Scene.Maps.LoadingPanel.GetComponentInChildren<Text>();
-		RunUntil(() => Message.text != "Loading Maps...");
-		Assert.Equal("Asset 200 is not on a map", Message.text);
-		Assert.True(Scene.Maps.LoadingPanel.activeInHierarchy);
-
-		Edit("description=\"Cooling water tank\"", "description=\"Cooling water tank\" x=\"850\" y=\"450\" level=\"2\"");
+		MapLoader M = Scene.Maps;
+		Edit("x=\"850\" y=\"450\" level=\"1\"", "x=\"850\" y=\"450\" level=\"2\"");
 		Find(Open("200", "Tank 200"), "Map").GetComponent<MapSceneButton>().ShowMap();
 		RunUntil(() => Requests("/media/maps/main/level1.png") == 1);
 		Wait(0.3f);
 		Assert.Equal(1, Requests("/media/maps/main/ground.png"));
-		Assert.False(Scene.Maps.LoadingPanel.activeSelf);
-		Assert.Equal("Level 1", Scene.Maps.LevelName.text);
-		Assert.Equal(2, Scene.Maps.MapPanel.gameObject.GetComponentsInChildren<RectTransform>().Count(R => R.name == "Pointer(Clone)"));
+		Assert.False(M.LoadingPanel.activeSelf);
+		Assert.Equal("Level 1", M.LevelName.text);
+		Assert.Equal(2, M.MapPanel.gameObject.GetComponentsInChildren<RectTransform>().Count(R => R.name == "Pointer(Clone)"));
+		Assert.Equal((true, false), (M.UpButton.interactable, M.DownButton.interactable));
+		M.MapUp();
+		Wait(1.1f);
+		M.FocusOnAsset();
+		Assert.Equal("Level 1", M.LevelName.text);
+		Assert.Equal((true, false), (M.UpButton.interactable, M.DownButton.interactable));
+
+		// A failed request after that map: its message shows again over the map
+		Edit("x=\"850\" y=\"450\" level=\"2\"", "");
+		Find(Open("200", "Tank 200"), "Map").GetComponent<MapSceneButton>().ShowMap();
+		Text Message = M.LoadingPanel.GetComponentInChildren<Text>(true);
+		RunUntil(() => Message.text != "Loading Maps...");
+		Assert.Equal("Asset 200 is not on a map", Message.text);
+		Assert.True(M.LoadingPanel.activeInHierarchy);
 	}
 
 	[Fact]

@@ -348,6 +348,7 @@ public class MapLoader : MonoBehaviour {
 		A.SetBool("Closed",false);
 	
 		First = true;
+		LoadingPanel.SetActive(true);
 		for (int x = Assets.Count-1;x>=0;x--)
 		{
 			Destroy(Assets[x].Ob);
@@ -589,8 +590,8 @@ public class MapLoader : MonoBehaviour {
 			}
 			
 			LevelName.text = CurrentMap.Name;
-			if (LevelNumber==0) UpButton.interactable = false;
-			DownButton.interactable = true;
+			UpButton.interactable = LevelNumber>0;
+			DownButton.interactable = LevelNumber<Maps.Count-1;
 			Realign();
 			
 		}
@@ -640,8 +641,8 @@ public class MapLoader : MonoBehaviour {
 			}
 			
 			LevelName.text = CurrentMap.Name;
-			if (LevelNumber==0) UpButton.interactable = false;
-			DownButton.interactable = true;
+			UpButton.interactable = LevelNumber>0;
+			DownButton.interactable = LevelNumber<Maps.Count-1;
 			Realign();
 			
 		}
@@ -685,8 +686,8 @@ public class MapLoader : MonoBehaviour {
 				}
 				
 				LevelName.text = CurrentMap.Name;
-				if (LevelNumber==0) UpButton.interactable = false;
-				DownButton.interactable = true;
+				UpButton.interactable = LevelNumber>0;
+				DownButton.interactable = LevelNumber<Maps.Count-1;
 				Realign();
 				
 			}
