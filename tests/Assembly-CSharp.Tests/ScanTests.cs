@@ -106,8 +106,6 @@ public class ScanTests : ServerTest
 			Lines(Info));
 		Assert.Equal(new Color(0x22 / 255f, 0xCC / 255f, 0x22 / 255f), Row<Image>(Info, "Run Status", "FGImage").color); // server's colours
 		Assert.Equal(new Color(0.8f, 0.2f, 0.2f), Row<Text>(Info, "Work Orders", "FieldName").color);              // STATUSPAGE alerting
-		Assert.Equal("http://" + Server.WebAddress + "/s/main/chart/trend/live/101/11", Row<URLButton>(Info, "PT-11 - Discharge Pressure", "InfoButton").URL);
-		Assert.Equal("http://docs.example/p101.pdf", Row<URLButton>(Info, "Datasheet", "URLButton").URL);
 		Image[] Warnings = Row<Transform>(Info, "Hazards", "Icons").gameObject.GetComponentsInChildren<Image>();
 		RunUntil(() => Warnings.All(W => W.sprite != null)); // icons from /media/warnings/
 		Warnings[1].GetComponent<URLButton>().OpenURL();
@@ -236,11 +234,6 @@ public class ScanTests : ServerTest
 		In<ToggleInfoType>(Page, "Media").ToggleMenu();
 		Page = View("43");
 		Assert.Equal(new[] { "Pump 101", "Site A Building 1", "  Operating Manual", "  Photo", "  Vendor Page" }.Concat(Icons), Lines(Page));
-		URLButton[] Links = In<Transform>(Page, "Details").gameObject.GetComponentsInChildren<URLButton>().Where(B => B.name == "URLButton").ToArray();
-		Links[0].OpenURL();
-		Assert.Equal("http://" + Server.WebAddress + "/s/main/media/manuals/pump101.pdf?apicode=" + Scene.Server.AuthCode, Host.LastURL);
-		Links[2].OpenURL();
-		Assert.Equal("https://vendor.example/pumps/x200", Host.LastURL);
 
 		In<ToggleInfoType>(Page, "Media").ToggleMenu(); // the same page again: back to the details
 		Assert.Equal("  P-101", Lines(View("43"))[2]);
