@@ -24,9 +24,14 @@ public class ARMode : MonoBehaviour
     {
         foreach (AR2DElement E in FindObjectsOfType(typeof(AR2DElement)))
         {
-            foreach (Transform T in FindObjectsOfType(typeof(Transform))) // Its location pointers (on its offsets): the reload makes them again
-                if (AR2DCanvas.GetParentFor(T.gameObject) != null && AR2DCanvas.GetParentFor(T.gameObject).transform.parent == E.transform)
+            foreach (Transform T in FindObjectsOfType(typeof(Transform))) // Its location pointers (kept on its offsets): the reload makes them again
+            {
+                GameObject Offset = AR2DCanvas.GetParentFor(T.gameObject);
+                if (Offset != null && Offset.transform.parent == E.transform)
+                {
                     Destroy(T.gameObject);
+                }
+            }
             AR2DCanvas.Unregister(E.gameObject);
             AR2DCanvas.Register(E.gameObject, E);
         }

@@ -82,11 +82,31 @@ public abstract class Interaction : MonoBehaviour
                         if (il.Value != il.Prop.Value) Success = false;
                         break;
                     }
-                case InteractionLink.ComparisonType.notequal: if (il.Value == il.Prop.Value) Success = false; break;
-                case InteractionLink.ComparisonType.greater: if (float.Parse(il.Prop.Value) <= float.Parse(il.Value)) Success = false; break;
-                case InteractionLink.ComparisonType.greaterequal: if (float.Parse(il.Prop.Value) < float.Parse(il.Value)) Success = false; break;
-                case InteractionLink.ComparisonType.less: if (float.Parse(il.Prop.Value) >= float.Parse(il.Value)) Success = false; break;
-                case InteractionLink.ComparisonType.lessequal: if (float.Parse(il.Prop.Value) > float.Parse(il.Value)) Success = false; break;
+                case InteractionLink.ComparisonType.notequal:
+                    {
+                        if (il.Value == il.Prop.Value) Success = false;
+                        break;
+                    }
+                case InteractionLink.ComparisonType.greater:
+                    {
+                        if (float.Parse(il.Prop.Value) <= float.Parse(il.Value)) Success = false;
+                        break;
+                    }
+                case InteractionLink.ComparisonType.greaterequal:
+                    {
+                        if (float.Parse(il.Prop.Value) < float.Parse(il.Value)) Success = false;
+                        break;
+                    }
+                case InteractionLink.ComparisonType.less:
+                    {
+                        if (float.Parse(il.Prop.Value) >= float.Parse(il.Value)) Success = false;
+                        break;
+                    }
+                case InteractionLink.ComparisonType.lessequal:
+                    {
+                        if (float.Parse(il.Prop.Value) > float.Parse(il.Value)) Success = false;
+                        break;
+                    }
             }
 
             if (Action == ConditionType.any && Success) return true;

@@ -140,7 +140,11 @@ public class ServerBrowser : UITransition {
 
         for(int i = 0;i < RecentAddresses.Length; i++)
         {
-            if (RecentAddresses[i] == SName) { DataCore.GetCore().GetComponent<ARDIServer>().RemoveServer(i); continue; }
+            if (RecentAddresses[i] == SName)
+            {
+                DataCore.GetCore().GetComponent<ARDIServer>().RemoveServer(i); // ARDIServer keeps its own list
+                continue;
+            }
             arry[currIndex] = RecentAddresses[i];
             currIndex++;
         }
