@@ -11,6 +11,8 @@ public class OnlyOnMobile : MonoBehaviour {
 	}
 
 	void Start () {
+		#if !UNITY_IPHONE && !UNITY_ANDROID
 		DestroyAllChildren(gameObject);
+		#endif
 	}
 }

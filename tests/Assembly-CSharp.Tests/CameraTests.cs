@@ -144,21 +144,35 @@ public class CameraTests : EngineTest
 		Frames(1);
 		Still(t, 2);
 
-		// Touchscreen2: holding the overlay's up arrow (bottom left) walks, a drag elsewhere turns.
+		// Touchscreen2: holding the overlay's up arrow (bottom left, widened by the screen's aspect) walks, a drag elsewhere turns.
 		Host.Clear();
 		cm = Scene(CameraAndMovement.ControlMethod.Touchscreen2);
 		t = cm.transform;
-		Host.SetTouches(Finger(0, 130, 220, TouchPhase.Began));
+		Host.SetTouches(Finger(0, 220, 220, TouchPhase.Began));
 		Frames(3);
 		Assert.True(t.position.z > 0.4f && t.position.x == 0f);
-		Host.SetTouches(Finger(0, 130, 220, TouchPhase.Ended));
+		Host.SetTouches(Finger(0, 220, 220, TouchPhase.Ended));
 		Frames(1);
 		Still(t, 2);
+		Host.SetTouches(Finger(0, 350, 130, TouchPhase.Began));  // right arrow
+		Frames(3);
+		Assert.True(t.position.x > 0.4f);
+		Host.SetTouches(Finger(0, 350, 130, TouchPhase.Ended));
+		Frames(1);
+		Vector3 q = t.position;
 		Host.SetTouches(Finger(1, 800, 400, TouchPhase.Began));
 		Frames(1);
 		Host.SetTouches(Finger(1, 770, 400, TouchPhase.Moved, -30, 0));
 		Frames(1);
 		Facing(t, 0, 30);
+
+		// On a portrait screen the arrows are narrower but still there.
+		Host.SetTouches(Finger(1, 770, 400, TouchPhase.Ended));
+		Host.SetScreen(720, 1280);
+		Frames(1);
+		Host.SetTouches(Finger(0, 130, 380, TouchPhase.Began));
+		Frames(3);
+		Assert.True(Vector3.Dot(t.position - q, t.forward) > 0.4f);
 	}
 
 	[Fact]

@@ -116,6 +116,13 @@ public class PanelTests : EngineTest
 		Frames(2);
 		Assert.False(first.gameObject.activeSelf);
 		Assert.False(Host.QuitRequested);
+		first.gameObject.SetActive(true);
+		Escapable.AddEscapable(first);
+		Host.SetScreen(720, 1280);  // portrait: the button still shows
+		Frames(1);
+		Host.PressButton("");
+		Frames(2);
+		Assert.False(first.gameObject.activeSelf);
 		Press(KeyCode.Escape);
 		Assert.True(Host.QuitRequested);
 

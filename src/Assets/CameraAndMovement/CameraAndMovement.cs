@@ -526,7 +526,7 @@ public class CameraAndMovement : MonoBehaviour, IControlMethod {
         }
 
         if (Mode == ControlMethod.Touchscreen2) {
-            float Ratio = Screen.width / Screen.height;
+            float Ratio = (float)Screen.width / Screen.height;
 
             float SquareSize = Screen.height / 6;
 
@@ -538,7 +538,7 @@ public class CameraAndMovement : MonoBehaviour, IControlMethod {
             float LongLength = SquareSize * 2;
 
             GUI.color = new Color(1, 1, 1, 0.5f);
-            ClipRegion = new Rect(10, Screen.height - ((SquareSize * 2) + 10), (SquareSize * 2), (SquareSize * 2) * Ratio);
+            ClipRegion = new Rect(10, Screen.height - ((SquareSize * 2) + 10), (SquareSize * 2) * Ratio, (SquareSize * 2));
             GUI.DrawTexture(ClipRegion, MoveOverlayTexture);
 
             MovementVector = Vector3.zero;

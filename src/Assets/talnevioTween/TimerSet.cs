@@ -132,14 +132,14 @@ abstract public class Timer {
     public void Upwards() {
         if (State != TimerState.high && State != TimerState.rising && Percentage != 1.0f) {
             State = TimerState.rising;
-            StartTime = Time.time;
+            StartTime = Time.time - Percentage * Duration;
         }
     }
 
     public void Downwards() {
         if (State != TimerState.low && State != TimerState.falling && Percentage != 0.0f) {
             State = TimerState.falling;
-            StartTime = Time.time;
+            StartTime = Time.time - (1f - Percentage) * Duration;
         }
     }
 
@@ -208,6 +208,7 @@ public class ReverseLinearTimer: Timer {
 
         if (Percentage <= 0) {
             State = TimerState.high;
+            StartTime = -1;
             return true;
         }
         return false;
@@ -231,6 +232,7 @@ public class SmoothTimer: Timer {
 
         if (Percentage >= 1) {
             State = TimerState.high;
+            StartTime = -1;
             return true;
         }
         return false;

@@ -196,7 +196,7 @@ public class ControlSystem : MonoBehaviour {
 
 		Debug.Log("There are now " + Core.ControlLocks.Count + " Active Control Locks");
 
-		if(Core.ControlLocks.Count == 1)
+		if(Core.ControlLocks.Count == 1 && Core.Active != null)
 		{	Core.Active.DisableController();}
 	}
 
@@ -212,13 +212,16 @@ public class ControlSystem : MonoBehaviour {
 
 		Debug.Log("There are now " + Core.ControlLocks.Count + " Active Control Locks");
 
+		if(Core.Active == null)
+			return;
+
 		if(Core.ControlLocks.Count==0)
 		{
 			Debug.Log("Unlocking!");
 			Core.Active.EnableController();
 		}
 
-		Core.Controllers[Core.Controllers.Count - 1].Sync();
+		Core.Active.Sync();
 	}
 
 	public static bool isLocked

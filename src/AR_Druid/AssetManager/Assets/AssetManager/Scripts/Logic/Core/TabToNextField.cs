@@ -18,6 +18,8 @@ public class TabToNextField : MonoBehaviour {
         if (Input.GetKeyDown(KeyCode.Tab))
         {
             Debug.Log("Got Tab!");
+            if (system.currentSelectedGameObject == null)
+                return;
             Selectable next = system.currentSelectedGameObject.GetComponent<Selectable>().FindSelectableOnDown();
             if (next != null)
             {
