@@ -132,6 +132,14 @@ public class ScanTests : ServerTest
 		Scene.Mode.CurrentMode = ARMode.ModeType.marker;
 		Scene.ShowMarker(13, Ahead);
 		Assert.Equal(new[] { "Marker 13" }, Lines(View("13")));
+
+		// An enum range of two-digit values
+		File.WriteAllText(DataFile, File.ReadAllText(DataFile).Replace("node=\"value\" enum=\"0=Closed^1=Open^2-5", "value=\"12\" enum=\"0=Closed^1=Open^2-15"));
+		Scene.Mode.CurrentMode = ARMode.ModeType.info;
+		MultiTagger.FalseScanID("101");
+		Info = View("101");
+		Heading<CollapsibleSet>(Info, "Valves").Toggle();
+		Assert.Contains("  Discharge Valve: Travelling", Lines(Info));
 	}
 
 	[Fact]
@@ -156,6 +164,12 @@ public class ScanTests : ServerTest
 		Assert.Equal(new[] { "Several assets carry this marker", "[Pump 101]", "[Pump 102]" }, Lines(List));
 		List.GetComponentsInChildren<PerformFakeScan>()[0].FakeScan();
 		Assert.Equal("Pump 101", Lines(View("101"))[0]);
+
+		// A third asset on the marker, in view: a pointer for Pump 102 and a list of the other two
+		File.WriteAllText(DataFile, File.ReadAllText(DataFile).Replace("assets=\"101 102\"", "assets=\"101 102 200\""));
+		Frames(100); // the old overlay has gone
+		Scene.ShowMarker(42, Ahead);
+		Assert.Equal(new[] { "Several assets carry this marker", "[Pump 101]", "[Tank 200]" }, Lines(View("42")));
 	}
 
 	[Fact]

@@ -317,6 +317,7 @@ public class MultiTagger : MonoBehaviour {
 					AR2DCanvas.Unregister(FakeMarker);
 					Destroy(FakeMarker);
 					FakeMarker = null;
+					FakeMarkerID = string.Empty;
 					Handled = true;
 				}
 				
@@ -402,6 +403,7 @@ public class MultiTagger : MonoBehaviour {
 				
 				if (LingerTimers.ContainsKey(M.BarcodeID)) {
 					LingerTimers.Remove(M.BarcodeID);
+					LingerObjects.Remove(M.BarcodeID);
 				}
 			} else {
 				int idx = M.BarcodeID;

@@ -190,8 +190,6 @@ public class AR2DElement : MonoBehaviour, IAR2D {
                                 AROverlayInstance Instance = ARAlign.AddComponent<AROverlayInstance>();
                                 Instance.Original = Offset;
 
-                                Removed++;
-
                                 GameObject Proxy = Instantiate(LocationPointer);
                                 Proxy.transform.SetParent(ARAlign.transform, false);
                                 Proxy.SetActive(true);
@@ -230,11 +228,6 @@ public class AR2DElement : MonoBehaviour, IAR2D {
                     FoundTag = ElementID;
                 }
             }
-        }
-
-        if (Removed == PN.ChildNodes.Count - 1)
-        {
-            return;
         }
 
         if (Removed >= PN.ChildNodes.Count - 1) // We're down to a list of Zero!
@@ -947,7 +940,7 @@ public class AR2DElement : MonoBehaviour, IAR2D {
 
         if (o.Count > 1)
         {
-            yield break;
+            CreateTwoD(o[0].ParentNode, true);
         }
         else
         {
@@ -1030,6 +1023,7 @@ public class AR2DElement : MonoBehaviour, IAR2D {
         Btn.UseSSO = true;
         Btn.URL = "http://" + Srv.WebURL + "/dashboard/" + ARDIID;
 
+        GetIconList.InZeroEnergy = false;
         foreach (XmlNode Nd in Doc.ChildNodes)
         {
             if (Nd.Name == "properties")
@@ -1096,7 +1090,6 @@ public class AR2DElement : MonoBehaviour, IAR2D {
                 }
             }
 
-            GetIconList.InZeroEnergy = false;
             if (Nd.Name == "zeroenergy")
             {
                 string Flag = string.Empty;
@@ -2264,9 +2257,9 @@ public class AR2DElement : MonoBehaviour, IAR2D {
                                 }
                                 else
                                 {
-                                    for (int q = int.Parse(Scope[0]); q < int.Parse(Scope[1]); q++)
+                                    for (int q = int.Parse(Scope[0]); q <= int.Parse(Scope[1]); q++)
                                     {
-                                        if (Information.CompareTo(Scope[0]) >= 0 && Information.CompareTo(Scope[1]) <= 0)
+                                        if (Information == q.ToString())
                                         {
                                             Information = Smaller[1];
                                         }
@@ -2322,7 +2315,7 @@ public class AR2DElement : MonoBehaviour, IAR2D {
                                         }
                                         else
                                         {
-                                            for (int q = int.Parse(Scope[0]); q < int.Parse(Scope[1]); q++)
+                                            for (int q = int.Parse(Scope[0]); q <= int.Parse(Scope[1]); q++)
                                             {
                                                 Format += "|" + q.ToString() +  "=" + Smaller[1];
                                                 int Top = int.Parse(Scope[1]);
