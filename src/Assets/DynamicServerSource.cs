@@ -203,7 +203,8 @@ public class DynamicServerSource : MonoBehaviour {
 					ButtonAnimator.SetTrigger("DataPulse");
 			}
 		} catch {
-			Stat = Status.Error;
+			if (Stat != Status.Full)
+				Stat = Status.Error;
 			if (ButtonAnimator!=null)
 				ButtonAnimator.SetBool("Subscribed", false);
 			Subscription = string.Empty;
@@ -240,6 +241,8 @@ public class DynamicServerSource : MonoBehaviour {
 								PublicDataChanged = true;
 								break;
 							}
+							restart = true;
+							break;
 						}
 					}
 					if (restart)
@@ -297,6 +300,8 @@ public class DynamicServerSource : MonoBehaviour {
 		if (ARDI == null) {
 			ARDI = DataCore.GetCore().GetComponent<ARDIServer> ();
 		}
+		if (ARDI == null)
+			return;
 		if (PublicDataChanged && (ARDI!=null) && (ARDI.SubscriptionHostName!=string.Empty)) {
 			PublicDataChanged=false;
 			Debug.Log ("Resubscribing...");
@@ -374,7 +379,7 @@ public class DynamicServerSource : MonoBehaviour {
 			}
 		}
 		Debug.LogWarning (LogString);
-		if (DataList.Count > 0)
+		if (!Scanning && (DataList.Count > 0))
 			StartCoroutine(ChangeScan());
 	}
 

@@ -126,6 +126,13 @@ public class ConnectTests : EngineTest
 		PropertyDisplay.Digital D = C.Core.GetComponent<PropertyDisplay>().Digitals.Single();
 		Assert.Equal(82, D.ID);
 		Assert.Equal(new Color(0x88 / 255f, 0x88 / 255f, 0x88 / 255f, 1f), D.Zero);
+
+		// Connecting again to the address it holds logs in anew
+		string Code = A.AuthCode;
+		A.Connect();
+		RunUntil(() => A.Connection == Status.failed || A.AuthCode != Code);
+		Assert.Equal(Status.connected, A.Connection);
+		Assert.Equal(S.WebAddress + "/s/north", A.HostName);
 	}
 
 	[Fact]
@@ -350,6 +357,8 @@ public class ConnectTests : EngineTest
 			.Replace("version=\"1.0\" auth=\"yes\"", "version=\"0.9.5\" auth=\"no\""));
 		ClientScene C = Scene();
 		Text Shown = C.Details.Status;
+		OnlyForVersion Later = Add<OnlyForVersion>("LaterServerFeatures", C.NewerOnly.transform.parent.gameObject);
+		Later.TargetVersion = "0.9.10";
 		C.Server.Connect(S.WebAddress + "/s/main");
 		RunUntil(() => C.Server.Connected);
 		Frames(1);
@@ -364,6 +373,7 @@ public class ConnectTests : EngineTest
 		Frames(1);
 		Assert.True(C.StatusButton.transform.GetChild(0).gameObject.activeSelf);
 		Assert.False(C.NewerOnly.gameObject.activeSelf);   // 0.9.5 is older than 0.9.8
+		Assert.False(Later.gameObject.activeSelf);   // and than 0.9.10
 	}
 
 	[Fact]

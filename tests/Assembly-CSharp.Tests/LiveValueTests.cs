@@ -133,10 +133,10 @@ public class LiveValueTests : ServerTest
 		Animator Status = Scene.Data.ButtonAnimator;
 		Assert.True(Status.GetBool("Subscribed"));
 
-		// Full: the code sets Full and then Error (O20); it subscribes again every 5 s until there is room
+		// Full: it subscribes again every 5 s until there is room
 		Edit("subscriberlimit=\"25\"", "subscriberlimit=\"0\"");
 		Scene.Data.Reconnect();
-		RunUntil(() => Scene.Data.Stat == DynamicServerSource.Status.Error && Status.GetBool("Full"));
+		RunUntil(() => Scene.Data.Stat == DynamicServerSource.Status.Full && Status.GetBool("Full"));
 		Assert.False(Status.GetBool("Subscribed"));
 		Edit("subscriberlimit=\"0\"", "subscriberlimit=\"25\"");
 		Points("101:11:measurement=7");
@@ -162,6 +162,18 @@ public class LiveValueTests : ServerTest
 		Assert.Equal("8.00 bar", Value(Pressure));
 		DynamicServerSource.Resume();
 		RunUntil(() => Value(Pressure) == "9.00 bar");
+	}
+
+	[Fact]
+	public void WithoutAServerComponentTheDataSourceWaitsQuietly()
+	{
+		new GameObject("DataCore").AddComponent<DynamicServerSource>();
+		TextWriter Before = System.Console.Error;
+		StringWriter Errors = new StringWriter();
+		System.Console.SetError(Errors);
+		try { Frames(3); }
+		finally { System.Console.SetError(Before); }
+		Assert.Empty(Errors.ToString());
 	}
 
 	[Fact]

@@ -9,7 +9,7 @@ public class OnlyForVersion : MonoBehaviour {
 		if (S.Connected)
 		{
 			string Vers = S.GetSetting("version","0.9.7");
-			if (Vers.CompareTo(TargetVersion)<0) // Less Than
+			if (new System.Version(Vers).CompareTo(new System.Version(TargetVersion))<0) // Less Than
 			{
 				gameObject.SetActive(false);
 			}

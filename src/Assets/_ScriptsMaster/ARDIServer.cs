@@ -137,7 +137,7 @@ public class ARDIServer : MonoBehaviour
     {
         get
         {
-            if ( WebPortNumber == 80 )
+            if ( ( WebPortNumber == 80 ) || ( WebServerURL.IndexOf(":") != -1 ) )
             {
                 return WebServerURL;
             }
@@ -625,6 +625,15 @@ public class ARDIServer : MonoBehaviour
 
         Debug.Log("Raw Server Name : " + ServerName);
 
+        // Once connected, the URL holds its port
+        int pc = ServerName.IndexOf(':');
+        if ( pc > -1 )
+        {
+            int pe = ( ServerName.IndexOf('/') == -1 ) ? ServerName.Length : ServerName.IndexOf('/');
+            Port = int.Parse(ServerName.Substring(pc+1, pe-pc-1));
+            ServerName = ServerName.Remove(pc, pe-pc);
+        }
+
         string HostName = ServerName;
         int ps = ServerName.IndexOf('/');
         if ( ps > -1 )
@@ -657,7 +666,10 @@ public class ARDIServer : MonoBehaviour
             Debug.LogError("Connection Failed - " + www.error );
             m_ConStatus = ConnectionStatus.failed;
 
-            ButtonAnimator.SetBool("Connected", false);
+            if (ButtonAnimator != null)
+            {
+                ButtonAnimator.SetBool("Connected", false);
+            }
         }
         else
         {
@@ -768,7 +780,7 @@ public class ARDIServer : MonoBehaviour
 
                 try
                 {
-                    ShowMessage("Connected To " + WebServerURL + ":" + WebPortNumber);
+                    ShowMessage("Connected To " + WebServerURL);
                 }
                 catch {
 
@@ -785,7 +797,7 @@ public class ARDIServer : MonoBehaviour
             {
                 Debug.Log("ARDI Server '" + ServerName + "' Verified");
 
-                TmpServerName = WebServerURL + ":" + WebPortNumber;
+                TmpServerName = WebServerURL;
                 AddToServerList(CompleteURL);
 
                 // Do we need to list sub-sites?
@@ -928,7 +940,10 @@ public class ARDIServer : MonoBehaviour
                     m_ConStatus = ConnectionStatus.selecting;
                     Debug.Log("User needs to select a site before continuing...");
 
-                    ButtonAnimator.SetBool("Connected", true);
+                    if (ButtonAnimator != null)
+                    {
+                        ButtonAnimator.SetBool("Connected", true);
+                    }
                 }
             }
         }

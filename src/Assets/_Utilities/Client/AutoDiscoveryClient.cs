@@ -76,6 +76,10 @@ namespace ARDI
             {
             
             }
+            finally
+            {
+                udpClient.Close();
+            }
 
             return null;
         }
