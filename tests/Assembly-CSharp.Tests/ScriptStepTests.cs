@@ -42,7 +42,7 @@ public class ScriptStepTests : ScriptScene
 		Flow.Name = "Flow"; Flow.Value = "0";
 		Mode.Name = "Mode"; Mode.Value = "off";
 		GameObject Rules = Make("Plant Rules"), Lamp = Make("Lamp"), Beacon = Hidden("Beacon", Pump);
-		ScriptSystem S = Play("<setvalue target='Pump' property='layer' value='5'/><setvalue target='Lamp' property='active' value='false'/>" +
+		ScriptSystem S = Play("<setvalue target='Pump' property='layer' value='5'/><setvalue target='Pump' property='Pressure' value='1'/><setvalue target='Lamp' property='active' value='false'/>" +
 			"<setvalue target='Pump/Beacon' property='active' value='true'/><setproperty target='Pump.Mode' amount='auto'/><rulesystem on='no'/>" +
 			"<animateproperty target='Pump.Speed' value='100' duration='2'/><animatepropertysmooth target='Pump.Flow' value='100' duration='2'/><block/><rulesystem on='yes'/>");
 		Frames(16);   // a quarter of the way
@@ -76,7 +76,12 @@ public class ScriptStepTests : ScriptScene
 		Renderer Bubble = Add<Renderer>("Bubble", Markers);
 		Bubble.materials = new[] { new Material() };
 		Bubble.gameObject.SetActive(false);
-		ScriptSystem S = Play("<pointer target='Pump' obj='Markers/Arrow' offset='0,0,-2'/><risingindicator target='Pump' with='Markers/Bubble' duration='1'/>" +
+		Renderer Flag = Add<Renderer>("Flag", Markers);
+		Flag.materials = new[] { new Material() };
+		Flag.gameObject.SetActive(false);
+		Add<Renderer>("Tower").transform.position = new Vector3(0, 4, 0);   // wholly above the ground
+		ScriptSystem S = Play("<risingindicator target='Nowhere' with='Markers/Bubble'/><pointat target='Pump' with='Markers/Nothing'/>" +   // not found: done at once
+			"<risingindicator target='Tower' with='Markers/Flag' duration='1'/><pointer target='Pump' obj='Markers/Arrow' offset='0,0,-2'/><risingindicator target='Pump' with='Markers/Bubble' duration='1'/>" +
 			"<pointat target='Pump' with='Markers/Pin'/><alphapulse target='Glow' speed='1'/><waitforclick/>");
 		Frames(1);
 		Assert.True(Arrow.activeSelf);
@@ -88,6 +93,7 @@ public class ScriptStepTests : ScriptScene
 		Frames(15);
 		Transform Rising = GameObject.Find("Bubble(Clone)").transform;
 		Assert.InRange(Rising.position.y, 0.3f, 0.7f);  // rising over a second
+		Assert.InRange(GameObject.Find("Flag(Clone)").transform.position.y, 4.3f, 4.7f);   // by the tower's own height
 		Assert.InRange(Glow.material.color.a, 0.3f, 0.7f);
 		Frames(20);
 		Assert.Null(GameObject.Find("Bubble(Clone)"));
@@ -134,7 +140,9 @@ public class ScriptStepTests : ScriptScene
 		Scene();
 		Make("Pump").transform.position = new Vector3(10, 0, 0);
 		Make("Tank").transform.position = new Vector3(0, 0, 10);
-		ScriptSystem S = Play("<cameralookat target='Pump' timing='1'/><delay duration='1.5'/><rotatecamera target='Tank' duration='1'/>" +
+		GameObject Vane = Make("Vane");
+		Vane.transform.rotation = Quaternion.Euler(0, -90, 0);
+		ScriptSystem S = Play("<lookat target='Tank' obj='Vane' timing='1'/><lookat target='Nowhere' obj='Vane'/><lookat target='Tank' obj='Nowhere'/><cameralookat target='Pump' timing='1'/><delay duration='1.5'/><rotatecamera target='Tank' duration='1'/>" +
 			"<delay duration='1.5'/><lookat target='Pump' obj='Main Camera' timing='1'/><delay duration='1.5'/>" +
 			"<movecamera target='Tank' offset='0,0,-4'/><waitforclick/>");
 		Frames(16);
@@ -152,5 +160,7 @@ public class ScriptStepTests : ScriptScene
 		Assert.False(S.Playing);
 		Near(Vector3.zero, Cam.transform.position);
 		Near(Vector3.forward, Cam.transform.forward);
+		Near(new Vector3(-1, 0, 0), Vane.transform.forward);   // the vane's own start, not the camera's
+		Assert.True(Control.On);
 	}
 }

@@ -173,13 +173,15 @@ public class ScriptTests : ScriptScene
 		Make("Tank").transform.position = new Vector3(4, 0, 0);
 		ScriptSystem S = Play("<ifequal a='part' b='pump'><activate target='Plant/Pump'/><moveobject target='Pump' to='Tank' offset='0,0,0' timing='5'/></ifequal>" +   // first step with children
 			"<ifequal a='part' b='valve'><activate target='Plant/Valve'/></ifequal>" +
-			"<sparkle/><cancel/><comment text='Done'/><waitforclick/>");   // an unknown step is skipped
+			"<sparkle/><cancel/><comment text='Done'/><sparkle><activate target='Plant/Valve'/></sparkle><waitforclick/>");   // an unknown step is skipped, with its children
 		S.SetValue("part", "pump");
 		Frames(1);
 		Assert.True(Pump.activeSelf);
 		Assert.False(Valve.activeSelf);
 		Near(new Vector3(4, 0, 0), Pump.transform.position);
 		Assert.Equal(new[] { "Done" }, Host.Drawn);
+		Click();
+		Assert.False(S.Playing);
 	}
 
 	[Fact]

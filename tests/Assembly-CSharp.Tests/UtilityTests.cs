@@ -110,6 +110,9 @@ public class UtilityTests : EngineTest
 		Assert.True(owner.enabled);
 		new BindingDetail { Parent = owner, Target = pump, Property = "Speed" }.SetValue("3");
 		Assert.False(owner.enabled);
+
+		BindingReflectionOptions.Get(pump, "transform.position.y").SetValue("2");   // through a struct
+		Assert.Equal(2f, pump.transform.position.y);
 	}
 
 	[Fact]

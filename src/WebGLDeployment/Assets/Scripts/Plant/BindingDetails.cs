@@ -47,7 +47,14 @@ public class BindingDetail
 
             if (T == typeof(short))
             {
-                return short.Parse(S);
+                try
+                {
+                    return short.Parse(S);
+                }
+                catch
+                {
+                    return (short)0;
+                }
             }
 
             if (T == typeof(bool))

@@ -6,11 +6,18 @@ public class BindingReflectionOptions
     public FieldInfo Field;
     public PropertyInfo Property;
     public object Parent;
+    public BindingReflectionOptions Owner;
 
-    public static BindingReflectionOptions Get(object Obj, string Value)
+    public static BindingReflectionOptions Get(object Obj, string Value, BindingReflectionOptions Owner = null)
     {
         BindingReflectionOptions BRO = new BindingReflectionOptions();
         BRO.Parent = Obj;
+
+        if (Obj is System.ValueType)
+        {
+            // A copy of a struct member: SetValue writes the changed copy back to its owner
+            BRO.Owner = Owner;
+        }
 
         System.Type Type = Obj.GetType();
 
@@ -57,10 +64,10 @@ public class BindingReflectionOptions
         {
             if (BRO.Field != null)
             {
-                return Get(BRO.Field.GetValue(Obj), Children);
+                return Get(BRO.Field.GetValue(Obj), Children, BRO);
             }
 
-            return Get(BRO.Property.GetValue(Obj, null), Children);
+            return Get(BRO.Property.GetValue(Obj, null), Children, BRO);
         }
 
         return BRO;
@@ -90,6 +97,18 @@ public class BindingReflectionOptions
         else
         {
             Property.SetValue(Parent, GetCompatibleObject(Property.PropertyType, S), null);
+        }
+
+        for (BindingReflectionOptions O = this; O.Owner != null; O = O.Owner)
+        {
+            if (O.Owner.Field != null)
+            {
+                O.Owner.Field.SetValue(O.Owner.Parent, O.Parent);
+            }
+            else
+            {
+                O.Owner.Property.SetValue(O.Owner.Parent, O.Parent, null);
+            }
         }
     }
 }

@@ -219,6 +219,7 @@ public class ScriptSystem : MonoBehaviour
         {
             Active[i].Skip();
             Active[i].MovedOn();
+            Complete.Add(Active[i]);
         }
 
         Active.Clear();
@@ -444,7 +445,7 @@ public class ScriptSystem : MonoBehaviour
 
         while (CurrentNode != null)
         {
-            if (!Assigned && CurrentNode.HasChildNodes && ThisStep.AllowChildren())
+            if (!Assigned && CurrentNode.HasChildNodes && ThisStep != null && ThisStep.AllowChildren())
             {
                 Parents.Add(ThisStep);
                 CurrentNode = CurrentNode.ChildNodes[0];
@@ -471,6 +472,7 @@ public class ScriptSystem : MonoBehaviour
             if (OType == null)
             {
                 Debug.LogWarning("Type Not Found: " + MethodName + " - Step Will Be Skipped");
+                ThisStep = null;
             }
             else
             {
@@ -536,9 +538,9 @@ public class ScriptSystem : MonoBehaviour
                                         break;
                                 }
                             }
-                            catch
+                            catch (System.Exception E)
                             {
-
+                                Debug.LogWarning("Step " + MethodName + ": Attribute " + XA.Name + " Not Set - " + E.Message);
                             }
                             break;
                         }
@@ -625,7 +627,12 @@ public class ScriptSystem : MonoBehaviour
 
             if (G != null)
             {
-                return GetChildByName(G, Names[1]);
+                for (int i = 1; i < Names.Length && G != null; i++)
+                {
+                    G = GetChildByName(G, Names[i]);
+                }
+
+                return G;
             }
             else
             {
@@ -654,7 +661,12 @@ public class ScriptSystem : MonoBehaviour
                 return null;
             }
 
-            return GetChildByName(G, Names[1]);
+            for (int i = 1; i < Names.Length && G != null; i++)
+            {
+                G = GetChildByName(G, Names[i]);
+            }
+
+            return G;
         }
 
         if (FocusedObject == null)

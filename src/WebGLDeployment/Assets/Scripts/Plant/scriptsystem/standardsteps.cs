@@ -155,9 +155,9 @@ public class pointat : ScriptStep
         Targ = Parent.GetObjectByName(Target);
         GameObject Src = Parent.GetInactiveObjectByName(With);
 
-        if (Targ == null)
+        if (Targ == null || Src == null)
         {
-            Debug.LogError("UNABLE TO FIND TARGET: " + Target);
+            Debug.LogError("UNABLE TO FIND TARGET: " + (Targ == null ? Target : With));
             Finished();
             return;
         }
@@ -223,6 +223,12 @@ public class risingindicator : ScriptStep
         Targ = Parent.GetObjectByName(Target);
         GameObject Src = Parent.GetInactiveObjectByName(With);
 
+        if (Targ == null || Src == null)
+        {
+            Finished();
+            return;
+        }
+
         try
         {
             Timing = float.Parse(Duration);
@@ -249,7 +255,7 @@ public class risingindicator : ScriptStep
 
     private Vector2 GetObjectVerticalExtent(GameObject G)
     {
-        Vector2 Ret = Vector2.zero;
+        Vector2 Ret = new Vector2(float.MaxValue, float.MinValue);
 
         if (G.GetComponent<Renderer>() != null)
         {

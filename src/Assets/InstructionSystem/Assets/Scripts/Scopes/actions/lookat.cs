@@ -18,11 +18,12 @@ public class lookat : ScriptStep
 
     public override void Begin()
     {
-        Start = Camera.main.transform.rotation;
         Debug.Log("Looking At " + Target);
         GameObject TargetObject = Parent.GetObjectByName(Target);
-        if (TargetObject == null) { Debug.Log("Can't Find The Object!"); return; }
+        if (TargetObject == null) { Debug.Log("Can't Find The Object!"); Finished(); return; }
         Ob = Parent.GetObjectByName(Obj);
+        if (Ob == null) { Debug.Log("Can't Find The Object!"); Finished(); return; }
+        Start = Ob.transform.rotation;
         Ob.transform.LookAt(TargetObject.transform);
         End = Ob.transform.rotation;
         Ob.transform.rotation = Start;
@@ -39,7 +40,7 @@ public class lookat : ScriptStep
 
     public override void Reset()
     {
-        Ob.transform.rotation = Start;
+        if (Ob != null) { Ob.transform.rotation = Start; }
     }
 
     public override void Skip()

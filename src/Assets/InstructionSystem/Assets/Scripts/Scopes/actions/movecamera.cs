@@ -31,6 +31,7 @@ public class movecamera : ScriptStep
         if (TargetObject == null)
         {
             Debug.LogWarning("Instruction System: Camera Target Object Not Found");
+            Finished();
             return;
         }
 
@@ -95,7 +96,7 @@ public class movecamera : ScriptStep
 
     public override void Reset()
     {
-        if (Parent.CameraReturn == ScriptSystem.CameraOnFinish.restore)
+        if (TargetObject != null && Parent.CameraReturn == ScriptSystem.CameraOnFinish.restore)
         {
             Camera.main.transform.position = OriginalCameraPos;
             Camera.main.transform.rotation = OriginalCameraOrientation;

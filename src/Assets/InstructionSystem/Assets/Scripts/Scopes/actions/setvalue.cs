@@ -30,6 +30,6 @@ public class setvalue : ScriptStep
 
     public override void Cleanup()
     {
-        T.SetValue(OldValue);
+        if (T != null) { T.SetValue(OldValue); }
     }
 }
