@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -132,6 +133,10 @@ public class BrowseTests : ServerTest
 		Rows(Scene.Search)[0].GetComponent<PerformFakeScan>().FakeScan();
 		Assert.NotNull(Showing("Pump 102"));
 		Assert.False(Scene.Search.IsOpen);
+
+		Edit("name=\"Plant Historian\"", "name=\"R&amp;D Historian\"");
+		Type("r&d"); // sent as text
+		RunUntil(() => Rows(Scene.Search).Count == 1 && Label(Rows(Scene.Search)[0], "FullName") == "R&D Historian");
 	}
 
 	[Fact]
@@ -207,10 +212,20 @@ public class BrowseTests : ServerTest
 		Connect();
 		Open("102", "Pump 102");
 		GameObject Pump = Open("101", "Pump 101");
-		Find(Pump, "Map").GetComponent<MapSceneButton>().ShowMap();
 		MapLoader M = Scene.Maps;
 		RectTransform Panel = M.MapPanel.GetComponent<RectTransform>();
-		RunUntil(() => M.LevelName.text == "Ground Floor");
+		Edit("width=\"1000\" height=\"600\">", "width=\"1000.0\" height=\"600.0\">"); // the server's decimal point
+		CultureInfo Culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // on a device that writes a decimal comma
+		try
+		{
+			Find(Pump, "Map").GetComponent<MapSceneButton>().ShowMap();
+			RunUntil(() => M.LevelName.text == "Ground Floor");
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = Culture;
+		}
 		Assert.Equal(1, Requests("/s/main/api/getmaps?id=101&asset=102 ")); // unsigned, nothing after
 		Assert.False(M.LoadingPanel.activeSelf);
 		Assert.False(M.UpButton.interactable);
@@ -256,6 +271,12 @@ public class BrowseTests : ServerTest
 		M.Close();
 		Wait(1);
 		Assert.False(M.gameObject.activeSelf);
+
+		// Opened again on a reply that marks no level current: the first level shows its new image
+		Edit(" current=\"yes\"", "");
+		Sprite Shown = M.MapPanel.sprite;
+		Find(Pump, "Map").GetComponent<MapSceneButton>().ShowMap();
+		RunUntil(() => M.MapPanel.sprite != Shown);
 	}
 
 	[Fact]
@@ -289,6 +310,29 @@ public class BrowseTests : ServerTest
 		RunUntil(() => Message.text != "Loading Maps...");
 		Assert.Equal("Asset 200 is not on a map", Message.text);
 		Assert.True(M.LoadingPanel.activeInHierarchy);
+
+		// Back on the map, level 1's image is gone after the map list came: switching to it still names it; focusing
+		// on the asset fetches that level again once it is back; going up while it downloads keeps each image on its level
+		Edit("name=\"Tank 200\"", "name=\"Tank 200\" x=\"850\" y=\"450\" level=\"2\"");
+		Find(Open("200", "Tank 200"), "Map").GetComponent<MapSceneButton>().ShowMap();
+		RunUntil(() => Requests("/api/getmaps?id=200") == 3);
+		Edit("image=\"level1.png\"", "image=\"moved.png\"");
+		RunUntil(() => Requests("/media/maps/main/level1.png") == 2);
+		M.MapUp();
+		Wait(1.1f);
+		Texture2D Ground = M.MapPanel.sprite.texture;
+		M.MapDown();
+		Wait(1.1f);
+		Assert.Equal("Level 1", M.LevelName.text);
+		M.MapUp();
+		RunUntil(() => Requests("/media/maps/main/level1.png") == 3);
+		Wait(1.1f);
+		Edit("image=\"moved.png\"", "image=\"level1.png\"");
+		M.FocusOnAsset();
+		M.MapUp();
+		RunUntil(() => Requests("/media/maps/main/level1.png") == 4);
+		Wait(1.1f);
+		Assert.Same(Ground, M.MapPanel.sprite.texture);
 	}
 
 	[Fact]

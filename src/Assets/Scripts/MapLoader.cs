@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 using UnityEngine.UI;
 
 public class MapLoader : MonoBehaviour {
@@ -147,16 +148,16 @@ public class MapLoader : MonoBehaviour {
 		}
 		else
 		{
-			Maps[MapTransDest].Texture = query.texture;
+			L.Texture = query.texture;
 
-			if (CurrentMap==Maps[MapTransDest]) MapPanel.sprite = Sprite.Create(Maps[MapTransDest].Texture,new Rect(0,0,Maps[MapTransDest].Texture.width,Maps[MapTransDest].Texture.height),new Vector2(0,0));
+			if (CurrentMap==L) MapPanel.sprite = Sprite.Create(L.Texture,new Rect(0,0,L.Texture.width,L.Texture.height),new Vector2(0,0));
 
 			LoadingPanel.SetActive(false);
 			MapPanel.color = new Color(1,1,1,1);
 
 			// Adjust to Aspect Ratio
 			
-			float AR = (float)Maps[MapTransDest].Texture.width/(float)Maps[MapTransDest].Texture.height;
+			float AR = (float)L.Texture.width/(float)L.Texture.height;
 			
 			RectTransform MRT = MapPanel.GetComponent<RectTransform>();
 			if (AR>1)
@@ -254,8 +255,8 @@ public class MapLoader : MonoBehaviour {
 		
 		// Get Bounds
 		XmlNodeList Bounds = doc.GetElementsByTagName("bounds");
-		Vector3 Minimum = new Vector3(float.Parse(Bounds[0].Attributes["minx"].Value),float.Parse(Bounds[0].Attributes["miny"].Value),0f);
-		Vector3 Size = new Vector3(float.Parse(Bounds[0].Attributes["width"].Value),float.Parse(Bounds[0].Attributes["height"].Value),0f);
+		Vector3 Minimum = new Vector3(float.Parse(Bounds[0].Attributes["minx"].Value,CultureInfo.InvariantCulture),float.Parse(Bounds[0].Attributes["miny"].Value,CultureInfo.InvariantCulture),0f);
+		Vector3 Size = new Vector3(float.Parse(Bounds[0].Attributes["width"].Value,CultureInfo.InvariantCulture),float.Parse(Bounds[0].Attributes["height"].Value,CultureInfo.InvariantCulture),0f);
 		
 		// Adjust To Center
 		Minimum = new Vector3(Minimum.x+Size.x/2,Minimum.y+Size.y/2,0f);
@@ -293,7 +294,7 @@ public class MapLoader : MonoBehaviour {
 			MapAsset MA = new MapAsset();
 			MA.Name = N.Attributes["name"].Value;
 			MA.ID = int.Parse (N.Attributes["id"].Value);
-			MA.Position = new Vector2(float.Parse(N.Attributes["x"].Value),float.Parse(N.Attributes["y"].Value));
+			MA.Position = new Vector2(float.Parse(N.Attributes["x"].Value,CultureInfo.InvariantCulture),float.Parse(N.Attributes["y"].Value,CultureInfo.InvariantCulture));
 			MA.OnLevel = int.Parse(N.Attributes["onlevel"].Value);
 			Assets.Add(MA);
 		}
@@ -356,6 +357,7 @@ public class MapLoader : MonoBehaviour {
 		}
 		Assets.Clear();
 		Maps.Clear();
+		CurrentMap = null;
 		MainMapLoading = false;
 		ActiveMapLoading = false;
 		MainMapLoaded = false;
@@ -440,16 +442,19 @@ public class MapLoader : MonoBehaviour {
 					
 					// Adjust to Aspect Ratio
 					
-					float AR = (float)Maps[MapTransDest].Texture.width/(float)Maps[MapTransDest].Texture.height;
-					
-					RectTransform MRT = MapPanel.GetComponent<RectTransform>();
-					if (AR>1)
-					{				
-						MRT.sizeDelta = new Vector3(MRT.sizeDelta.x,MRT.sizeDelta.x/AR);
-					}
-					else 
+					if (CurrentMap.Texture != null)
 					{
-						MRT.sizeDelta = new Vector3(MRT.sizeDelta.y*AR,MRT.sizeDelta.y);
+						float AR = (float)Maps[MapTransDest].Texture.width/(float)Maps[MapTransDest].Texture.height;
+						
+						RectTransform MRT = MapPanel.GetComponent<RectTransform>();
+						if (AR>1)
+						{				
+							MRT.sizeDelta = new Vector3(MRT.sizeDelta.x,MRT.sizeDelta.x/AR);
+						}
+						else 
+						{
+							MRT.sizeDelta = new Vector3(MRT.sizeDelta.y*AR,MRT.sizeDelta.y);
+						}
 					}
 					LevelName.text = CurrentMap.Name;
 					Debug.Log("New Level Number: " + LevelNumber);
@@ -577,6 +582,7 @@ public class MapLoader : MonoBehaviour {
 		if (Assets[0].OnLevel != (LevelNumber+1))
 		{
 			LevelNumber = Assets[0].OnLevel-1;
+			MapTransDest = LevelNumber;
 			CurrentMap = Maps[LevelNumber];
 			if (CurrentMap.Texture == null) 
 			{

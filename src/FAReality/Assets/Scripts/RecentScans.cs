@@ -162,7 +162,7 @@ public class RecentScans : UITransition {
         if (Scans.Count == 0) {
             return -1;
         }
-        return Scans[Scans.Count - 1].AssetID;
+        return Scans[0].AssetID;
     }
 
     public int GetLastScanNot(int ID) {
@@ -179,7 +179,7 @@ public class RecentScans : UITransition {
         if (Scans.Count == 0) {
             return string.Empty;
         }
-        return Scans[Scans.Count - 1].Name;
+        return Scans[0].Name;
     }
 
     private void Register(string Name, int AssetID) {

@@ -200,7 +200,7 @@ public class SearchUI : UITransition {
 
         ARDIServer Srv = null;
         Srv = DataCore.GetCore().GetComponent<ARDIServer>();
-        string Query = "q=" + For;
+        string Query = "q=" + System.Uri.EscapeDataString(For);
 
         string Test = Srv.Sign("http://" + Srv.WebURL + "/api/search?" + Query);
         Debug.Log("Accessing http://" + Srv.WebURL + "/api/search?" + Query);

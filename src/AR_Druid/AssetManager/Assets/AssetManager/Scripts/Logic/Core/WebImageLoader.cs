@@ -31,7 +31,7 @@ public class WebSpriteLoader : MonoBehaviour {
         tex.anisoLevel = 0;
 
         Sprite.sprite = UnityEngine.Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0, 0));
-        WebSpriteCache.Add(URL, Sprite.sprite);
+        WebSpriteCache[URL] = Sprite.sprite;
 
         yield break;
     }
