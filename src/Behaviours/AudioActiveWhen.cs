@@ -30,7 +30,7 @@ public class AudioActiveWhen : MonoBehaviour, ISharedPropertyUser {
         if (SoundSource == null) {
             SoundSource = gameObject.AddComponent<AudioSource>();
         }
-        if (Prop.Value == OnValue) {
+        if ((Prop.Value == OnValue) || ((OnValue == "*") && (Prop.Value != "0"))) {
             WasActive = true;
             SoundSource.loop = true;
             SoundSource.clip = RunningSound;

@@ -43,6 +43,16 @@ public abstract class EngineTest : IDisposable
 		}
 	}
 
+	// What the scripts log as errors (and the engine logs of their exceptions) while act runs.
+	protected static string ErrorsOf(Action act)
+	{
+		TextWriter Old = Console.Error;
+		StringWriter Log = new StringWriter();
+		Console.SetError(Log);
+		try { act(); } finally { Console.SetError(Old); }
+		return Log.ToString();
+	}
+
 	protected static GameObject Make(string name, GameObject parent = null)
 	{
 		GameObject G = new GameObject(name);

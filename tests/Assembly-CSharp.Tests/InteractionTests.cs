@@ -54,11 +54,15 @@ public class InteractionTests : EngineTest
 		Assert.True(Lever.enabled);
 		Assert.Equal(-1f, Lever.speed);   // the animation turns it off, so turning on plays it backwards
 		Assert.Empty(new Interactor(Breaker).Interactions);   // nothing offered while it runs
+		I.CheckForChanges();
+		Assert.Empty(I.Interactions);
 		Frames(2, .25f);
 		Assert.Equal("0", Value("Breaker.Closed"));
 		Frames(1, .25f);
 		Assert.Equal("1", Value("Breaker.Closed"));
 		Assert.Equal(new[] { "Turn Off" }, new Interactor(Breaker).Interactions);
+		I.CheckForChanges();   // it has stopped: the menu is built again
+		Assert.Equal(new[] { "Turn Off" }, I.Interactions);
 
 		new Interactor(Cabinet).Interact("Turn On");
 		Assert.True(Panel.activeSelf);
@@ -200,6 +204,11 @@ public class InteractionTests : EngineTest
 		RunUntil(() => !S.isRunning());
 		Frames(1);
 		Assert.Empty(Host.Drawn);
+
+		InteractionSystem.SetValue("Valve.Open", "0");
+		new Interactor(Valve).Interact("Open valve");   // a second time: the same steps again
+		RunUntil(() => !S.isRunning());
+		Assert.Equal("1", Value("Valve.Open"));
 	}
 
 	[Fact]
@@ -209,6 +218,9 @@ public class InteractionTests : EngineTest
 		Add<InteractionSystem>("DataCore");
 		GameObject Governor = Make("Governor");
 		RunScriptInteraction R = Action<RunScriptInteraction>(Governor, "Introduction");
+		R.ScriptName = "Govenor";
+		RunScriptInteraction T = Action<RunScriptInteraction>(Make("Turbine"), "Introduction");
+		T.ScriptName = "*<script><comment text=\"This is the turbine\"/><waitforclick/></script>";   // an inline script
 		Frames(1);
 
 		new Interactor(Governor).Interact("Introduction");
@@ -221,5 +233,9 @@ public class InteractionTests : EngineTest
 		Frames(3);
 		Assert.False(R.isRunning());
 		Assert.Empty(Host.Drawn);
+
+		new Interactor(T.gameObject).Interact("Introduction");
+		Frames(3);
+		Assert.Contains(Host.Drawn, t => t.StartsWith("This is the turbine"));
 	}
 }

@@ -124,6 +124,21 @@ public class LookAndClickTests : EngineTest
 		Press(KeyCode.Escape);
 		Frames(1);
 		Assert.Equal(new[] { "Feed pump", "Boiler feed water", "State = Running" }, Host.Drawn);
+
+		UI.Select(Pump);   // chosen elsewhere than by a click: its menu, closed by Escape
+		Frames(1);
+		Assert.Equal(new[] { "Feed pump", "Boiler feed water", "State = Running", "Manuals", "Start", "Cancel / Close" }, Host.Drawn);
+		Press(KeyCode.Escape);
+		Frames(1);
+		Assert.DoesNotContain("Cancel / Close", Host.Drawn);
+		Identity Tank = Make("Tank").AddComponent<Identity>();
+		Tank.transform.position = new Vector3(1, 0, 5);
+		Tank.Name = "Tank";
+		Tank.Description = "Feed water";
+		IndustrialUI.Interact(Tank.gameObject);   // the pump's property is not shown for it
+		Frames(1);
+		Assert.Equal(new[] { "Tank", "Feed water", "Cancel / Close" }, Host.Drawn);
+		Assert.DoesNotContain("Exception", ErrorsOf(() => { IndustrialUI.Interact(Make("Pipe")); Frames(2); }));   // no identity: nothing to show
 	}
 
 	[Fact]

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class ResponseTests : EngineTest
@@ -52,11 +53,18 @@ public class ResponseTests : EngineTest
 		C.Colours = new[] {
 			new StateColorResponse.StateColorSet { Value = "0", Colour = Color.red },
 			new StateColorResponse.StateColorSet { Value = "1", Colour = Color.green } };
+		Image Dot = Add<Image>("Dot");
+		SpriteUIColourResponse D = Dot.gameObject.AddComponent<SpriteUIColourResponse>();
+		D.ToUpdate = Dot;
+		D.VarName = "Pump.Running";
+		D.States.Add(new SpriteUIColourResponse.State("0", Color.red));
+		Image Copy = Object.Instantiate(Dot);   // a copy, as of a prefab, keeps the states
 		Frames(1, .25f);
 		Color Emission() { return Body.materials[0].GetColor("_EmissionColor"); }
 		AnimationState Spin = Fan.GetComponent<Animation>()["Spin"];
 		Assert.Equal("Pump: Stopped", Label.text);
 		Assert.Equal(Color.red, Emission());
+		Assert.Equal(Color.red, Copy.color);
 		Assert.False(Spin.enabled);
 
 		Set("Pump.Running", "1");
@@ -209,7 +217,13 @@ public class ResponseTests : EngineTest
 		A.ShutdownAnim = Add<Animation>("Spin Down");
 		Clip(A.gameObject, "Spin Up", 1f);
 		Clip(A.gameObject, "Spin Down", 1f);
+		Variable("Mill", "Speed", "1500");
+		AudioActiveWhen M = Add<AudioActiveWhen>("Mill rotor");   // turning already at Start
+		M.PropertyName = "Mill.Speed";
+		M.OnValue = "*";
+		M.RunningSound = Hum;
 		Frames(1, .25f);
+		Assert.True(M.GetComponent<AudioSource>().isPlaying);
 		Animation Rotor = A.GetComponent<Animation>();
 		AudioSource S = A.GetComponent<AudioSource>();
 
@@ -225,5 +239,34 @@ public class ResponseTests : EngineTest
 		Assert.True(S.isPlaying);   // hums until the spin-down ends
 		Frames(1, .25f);
 		Assert.False(S.enabled);
+	}
+
+	[Fact]
+	public void ResponsesStartedBeforeThePropertiesAreListedFollowThemOnceListed()
+	{
+		Animator Lamp = Add<Animator>("Lamp");   // these start before DataCore's InteractionSystem lists the properties
+		BooleanAnimationResponse B = Lamp.gameObject.AddComponent<BooleanAnimationResponse>();
+		B.PropertyName = "Pump.Running";
+		B.BooleanName = "On";
+		MultiInputStateResponse M = Lamp.gameObject.AddComponent<MultiInputStateResponse>();
+		M.WriteProperty = "Panel.Status";
+		M.Properties = new[] { new MultiInputStateResponse.MultiInputProperty { Property = "Pump.Running", TargetValue = "1", State = "Running" } };
+		MeshRenderer Tape = Add<MeshRenderer>("Tape");
+		Tape.materials = new[] { new Material() };
+		Tape.gameObject.AddComponent<TextureOffsetResponse>().VarName = "Pump.Running";
+		StateColorAnimation S = Tape.gameObject.AddComponent<StateColorAnimation>();
+		S.VarName = "Pump.Running";
+		S.MaterialProperty = "_Color";
+		S.Anim = Clip(Tape.gameObject, "Raise", 1f);
+		S.States = new[] { new StateColorStages { Value = "1", Color = Color.green } };
+		Add<InteractionSystem>("DataCore");
+		Variable("Pump", "Running", "1").Maximum = 1;
+		Variable("Panel", "Status", "");
+
+		Assert.DoesNotContain("Exception", ErrorsOf(() => Frames(3, .25f)));
+		Assert.True(Lamp.GetBool("On"));
+		Assert.Equal("Running", InteractionSystem.GetValue("Panel.Status"));
+		Assert.Equal(1f, Tape.material.mainTextureOffset.y, 4);
+		Assert.Equal(Color.green, Tape.material.color);
 	}
 }

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -25,15 +23,6 @@ public class SharedPropertyTests : EngineTest
 	}
 
 	static string Value(string name) { return InteractionSystem.GetValue(name); }
-
-	static string ErrorsOf(Action act)
-	{
-		TextWriter Old = Console.Error;
-		StringWriter Log = new StringWriter();
-		Console.SetError(Log);
-		try { act(); } finally { Console.SetError(Old); }
-		return Log.ToString();
-	}
 
 	[Fact]
 	public void LogicOverTwoInputsDrivesTheFormattedText()

@@ -18,7 +18,7 @@ public class Identity : MonoBehaviour {
 		Identity ident = G.GetComponent<Identity>();
 		if (ident==null)
 			return null;
-		while (ident.Redirect!=null) {
+		while (ident!=null && ident.Redirect!=null) {
 			ident = ident.Redirect.GetComponent<Identity>();
 		}
 		return ident;
@@ -28,7 +28,7 @@ public class Identity : MonoBehaviour {
 		if (Redirect==null)
 			return this;
 		Identity R = Redirect.GetComponent<Identity>();
-		while (R.Redirect!=null) {
+		while (R!=null && R.Redirect!=null) {
 			R = R.Redirect.GetComponent<Identity>();
 		}
 		return R;

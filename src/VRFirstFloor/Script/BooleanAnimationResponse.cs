@@ -25,6 +25,8 @@ public class BooleanAnimationResponse : MonoBehaviour,ISharedPropertyUser
 	
 	public void PropertyUpdated()
 	{
+		if (SP==null) return;
+
 		Animator A = this.GetComponent<Animator>();
 
 		bool On = false;

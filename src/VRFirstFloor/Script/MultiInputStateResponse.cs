@@ -48,11 +48,18 @@ public class MultiInputStateResponse : MonoBehaviour,ISharedPropertyUser
 					AllDone = false;
 				}
 			}
+
+			if (AllDone)
+			{
+				PropertyUpdated();
+			}
 		}
 	}
 	
 	public void PropertyUpdated()
 	{
+		if (!AllDone) return;
+
 		string Final = DefaultPropertyValue;
 
 		for (int i = 0; i < Properties.Length; i++)

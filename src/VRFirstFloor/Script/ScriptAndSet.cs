@@ -19,6 +19,7 @@ public class ScriptAndSet : Interaction
 
 		if (Before!=string.Empty)
 		{
+			Stage = 0;
 			Current = ScriptSystem.RunScript("<script>"+Before+"</script>");
 			Current.CameraControl = false;
 			Current.CameraReturn = ScriptSystem.CameraOnFinish.leave;

@@ -9,6 +9,7 @@ public class SpriteUIColourResponse : MonoBehaviour,ISharedPropertyUser {
 	private float Speed;
 	public string VarName = string.Empty;
 
+    [System.Serializable]
     public class State
     {
         public string Value;
@@ -35,6 +36,7 @@ public class SpriteUIColourResponse : MonoBehaviour,ISharedPropertyUser {
 		if (Prop==null)
 		{
 			Prop = (SharedVariable)InteractionSystem.Depend(this.gameObject, this, VarName);
+			PropertyUpdated();
 		}
 	}
 	

@@ -38,6 +38,12 @@ public class StateColorAnimation : MonoBehaviour,ISharedPropertyUser
 
 	void Update()
 	{
+		if (Prop==null)
+		{
+			Prop = InteractionSystem.Depend(this.gameObject, this, VarName);
+			PropertyUpdated();
+		}
+
 		if (NextColorWhenDone)
 		{
 			if (Target.GetComponent<Animation>().isPlaying==false)
@@ -53,6 +59,8 @@ public class StateColorAnimation : MonoBehaviour,ISharedPropertyUser
 	
 	public void PropertyUpdated()
 	{
+		if (Prop==null) return;
+
 		foreach (StateColorStages S in States)
 		{
 			if (Prop.Value==S.Value)

@@ -23,6 +23,7 @@ public class Switch : Interaction
 		}
 
 		SwitchValue = InteractionSystem.Connect(this.gameObject, VariableName);
+		OldVariableName = VariableName;
 		if (SwitchValue==null)
 		{
 			Debug.LogError("Switch Function - Invalid Variable : "+VariableName);
@@ -106,7 +107,7 @@ public class Switch : Interaction
 			return;
 		}
 
-		if (VariableName==OldVariableName)
+		if (VariableName!=OldVariableName)
 		{
 			if (SwitchValue!=null)
 			{

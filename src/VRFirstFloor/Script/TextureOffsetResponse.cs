@@ -23,6 +23,7 @@ public class TextureOffsetResponse : MonoBehaviour,ISharedPropertyUser {
 		if (Prop==null)
 		{
 			Prop = (SharedVariable)InteractionSystem.Depend(this.gameObject, this, VarName);
+			PropertyUpdated();
 		}
 
 		if (Tm!=-1)
@@ -42,6 +43,8 @@ public class TextureOffsetResponse : MonoBehaviour,ISharedPropertyUser {
 	
 	public void PropertyUpdated()
 	{
+		if (Prop==null) return;
+
 		float temp = 0;
 		if (float.TryParse(Prop.Value, out temp))
 		{

@@ -54,8 +54,7 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 
     public void Select(GameObject GO)
     {
-        Ident = GO.GetComponent<Identity>();
-        Interacting = true;
+        InteractWith(GO);
     }
 
     public static void Interact(GameObject G)
@@ -95,6 +94,26 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
         else
         {
             OldIdent = Ident;
+        }
+
+        HoverProperties = Ident != null ? Ident.gameObject.GetComponents<SharedVariable>() : null;
+
+        if (AdditionalData != null)
+        {
+            foreach (AdditionalUIData adUI in AdditionalData)
+            {
+                adUI.Cancel();
+            }
+        }
+
+        AdditionalData = Ident != null ? Ident.gameObject.GetComponents<AdditionalUIData>() : null;
+
+        if (AdditionalData != null)
+        {
+            foreach (AdditionalUIData data in AdditionalData)
+            {
+                data.Activate();
+            }
         }
 
         Interacting = true;
@@ -762,7 +781,7 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 
             ControlSystem.BlockoutRect(Scaled);
 
-            if (Int.Subs.Count != 0)
+            if (Int != null && Int.Subs.Count != 0)
             {
                 Scaled = SubMenuRect;
                 Scaled.height = Scaled.height * Det.Scaling;

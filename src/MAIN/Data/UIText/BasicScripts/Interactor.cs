@@ -46,6 +46,7 @@ public class Interactor
         if (newRunning != RunningCount)
         {
             GetInteractions(G);
+            RunningCount = newRunning;
         }
     }
     public void AddInteractions(GameObject GO)

@@ -71,6 +71,7 @@ public abstract class Interaction : MonoBehaviour
                 if (il.Prop == null)
                 {
                     Debug.Log("Unable To Find Property " + il.Variable);
+                    continue;
                 }
             }
 

@@ -16,7 +16,7 @@ public class RunScriptInteraction : Interaction
 
     public override void Interact(Interactor I)
     {
-        Current = ScriptSystem.RunScript("Govenor", "Intro", DataCore.GetCore(), null);
+        Current = ScriptSystem.RunScript(ScriptName, "Intro", DataCore.GetCore(), null);
         Current.CameraControl = false;
         Current.CameraReturn = ScriptSystem.CameraOnFinish.leave;
         Running = true;
