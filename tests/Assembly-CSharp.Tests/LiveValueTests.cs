@@ -168,12 +168,7 @@ public class LiveValueTests : ServerTest
 	public void WithoutAServerComponentTheDataSourceWaitsQuietly()
 	{
 		new GameObject("DataCore").AddComponent<DynamicServerSource>();
-		TextWriter Before = System.Console.Error;
-		StringWriter Errors = new StringWriter();
-		System.Console.SetError(Errors);
-		try { Frames(3); }
-		finally { System.Console.SetError(Before); }
-		Assert.Empty(Errors.ToString());
+		Assert.Empty(ErrorsOf(() => Frames(3)));
 	}
 
 	[Fact]
