@@ -224,9 +224,9 @@ public class InteractionSystem : MonoBehaviour
             foreach (SharedProperty sp in SPs)
             {
                 bool isIn = false;
-                foreach (SharedProperty Int in Properties)
+                foreach (SharedProperty Existing in Properties)
                 {
-                    if (Int == sp) { isIn = true; break; }
+                    if (Existing == sp) { isIn = true; break; }
                 }
                 if (!isIn) Properties.Add(sp);
             }
