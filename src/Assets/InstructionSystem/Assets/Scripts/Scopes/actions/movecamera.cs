@@ -42,8 +42,8 @@ public class movecamera : ScriptStep
 
         if (Offset != "")
         {
-            string[] Bob = Offset.Split(new char[] { ',' });
-            Offv = new Vector3(float.Parse(Bob[0]), float.Parse(Bob[1]), float.Parse(Bob[2]));
+            string[] Parts = Offset.Split(new char[] { ',' });
+            Offv = new Vector3(float.Parse(Parts[0]), float.Parse(Parts[1]), float.Parse(Parts[2]));
         }
 
         TargetCameraPos = TargetObject.transform.position + Offv;
