@@ -1868,10 +1868,10 @@ public class AR2DElement : MonoBehaviour, IAR2D {
                     {
                         if (PropClass == "isolated")
                         {
-                            GameObject ContentBo = GetTemplateObject(Holder, "FieldName");
-                            Text MyBo = ContentBo.GetComponent<Text>();
+                            GameObject IsolatedBox = GetTemplateObject(Holder, "FieldName");
+                            Text IsolatedName = IsolatedBox.GetComponent<Text>();
 
-                            MyBo.text = CleanPropName(PropertyName);
+                            IsolatedName.text = CleanPropName(PropertyName);
 
                             Text IsolatedValue = GetTemplateObject(Holder, "Value").GetComponent<Text>();
                             IsolatedValue.text = "Unknown (Isolation)";
@@ -2794,8 +2794,8 @@ public class AR2DElement : MonoBehaviour, IAR2D {
                                 RT2.anchoredPosition = new Vector2(RT.anchoredPosition.x + XPos, RT.anchoredPosition.y);
 
                                 string DownloadPath = Srv.WebServerURL;
-                                int Offse = DownloadPath.IndexOf("/s/");
-                                DownloadPath = DownloadPath.Substring(0, Offse);
+                                int Offset = DownloadPath.IndexOf("/s/");
+                                DownloadPath = DownloadPath.Substring(0, Offset);
 
                                 if (DownloadPath[0] != 'h' || DownloadPath[1] != 't') // We need just a baseline
                                 {
@@ -3248,8 +3248,8 @@ public class AR2DElement : MonoBehaviour, IAR2D {
                             Out = TheTag.GetComponent<Text>();
                             Out.text = Reference;
 
-                            GameObject TheTame = GetTemplateObject(Heading, "RelTo");
-                            Out = TheTame.GetComponent<Text>();
+                            GameObject TheName = GetTemplateObject(Heading, "RelTo");
+                            Out = TheName.GetComponent<Text>();
                             Out.text = BindTo;
 
                             YPos -= (50.0f);
