@@ -511,9 +511,9 @@ public class MapLoader : MonoBehaviour {
 
 		Vector2 zoomPivot = Vector2.zero;
 		try {
-		float Sroll = Input.GetAxis("Mouse ScrollWheel")*WheelSensitivity;
-		Sroll = Sroll*TotalZoom;
-		TotalZoom += Sroll;
+		float Scroll = Input.GetAxis("Mouse ScrollWheel")*WheelSensitivity;
+		Scroll = Scroll*TotalZoom;
+		TotalZoom += Scroll;
 		zoomPivot = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
 
 		}
