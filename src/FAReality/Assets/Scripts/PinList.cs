@@ -182,7 +182,7 @@ public class PinList : UITransition {
     }
     private void RefreshList() {
         ToDuplicate.SetActive(false);
-        float YPos = ToDuplicate.transform.localPosition.x;
+        float XPos = ToDuplicate.transform.localPosition.x;
         Vector2 OriginalSize = Vector2.zero;
         RectTransform Rect = ToDuplicate.GetComponent<RectTransform>();
         OriginalSize = Rect.sizeDelta;
@@ -204,7 +204,7 @@ public class PinList : UITransition {
             catch {
             }
             GO.transform.SetParent(ToDuplicate.transform.parent);
-            GO.transform.localPosition = new Vector3(YPos, ybase, 0);
+            GO.transform.localPosition = new Vector3(XPos, ybase, 0);
             GO.transform.localScale = new Vector3(1, 1, 1);
             RectTransform TempRect = GO.GetComponent<RectTransform>();
             TempRect.sizeDelta = OriginalSize;
