@@ -530,7 +530,7 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
                     float SensitivityVal = 2;
 
                     if (UnityEngine.Screen.dpi > 10)
-                        SensitivityVal = (float)UnityEngine.Screen.dpi / 10.0f;
+                        SensitivityVal = UnityEngine.Screen.dpi / 10.0f;
 
                     if ((InitialClickPoint - Input.mousePosition).magnitude < SensitivityVal)
                     {
