@@ -59,8 +59,8 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 
     public static void Interact(GameObject G)
     {
-        IndustrialUI int1 = Camera.main.GetComponent<IndustrialUI>();
-        int1.InteractWith(G);
+        IndustrialUI ui = Camera.main.GetComponent<IndustrialUI>();
+        ui.InteractWith(G);
     }
 
     public GameObject GetSelection()
