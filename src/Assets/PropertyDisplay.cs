@@ -20,8 +20,7 @@ public class PropertyDisplay : MonoBehaviour {
 
 	private string GetHex(int val) {
 		string HexChars="0123456789ABCDEF";
-		string ret = string.Empty + HexChars[val];
-		return ret;
+		return string.Empty + HexChars[val];
 	}
 
 	private int HexToInt(char hex) {
