@@ -267,24 +267,24 @@ public class ARDIServer : MonoBehaviour
     {
         string[] Components = URL.Split('@');
 
-        string USR = URL;
-        string PWD = string.Empty;
-        string PTH = string.Empty;
+        string Address = URL;
+        string User = string.Empty;
+        string Pass = string.Empty;
         string VER = string.Empty;
 
         if (Components.Length > 1)
         {
-            USR = Components[1];
+            Address = Components[1];
             string[] A = Components[0].Split(':');
 
-            PWD = A[0];
+            User = A[0];
             if (A.Length > 1)
             {
-                PTH = A[1];
+                Pass = A[1];
             }
         }
 
-        WWW www = new WWW("http://" + USR + "/api/connect");
+        WWW www = new WWW("http://" + Address + "/api/connect");
         while (!www.isDone)
         {
         }
@@ -328,7 +328,7 @@ public class ARDIServer : MonoBehaviour
 
             if (AuthRequired)
             {
-                if ((PWD == string.Empty) || (PTH == string.Empty))
+                if ((User == string.Empty) || (Pass == string.Empty))
                 {
                     return "Authentication Required";
                 }
