@@ -59,8 +59,8 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 
     public static void Interact(GameObject G)
     {
-        IndustrialUI ui = Camera.main.GetComponent<IndustrialUI>();
-        ui.InteractWith(G);
+        IndustrialUI UI = Camera.main.GetComponent<IndustrialUI>();
+        UI.InteractWith(G);
     }
 
     public GameObject GetSelection()
